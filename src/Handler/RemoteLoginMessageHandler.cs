@@ -1,0 +1,42 @@
+using lansaTor.Controllers;
+using log4net;
+using System;
+
+namespace lansaTor.Handler
+{
+    /// <summary>
+    /// This is a singleton handler for remote login messages. Instances come only from GetInstance.
+    /// </summary>
+    public class RemoteLoginMessageHandler : IMessageHandler
+    {
+        private static readonly ILog _log = LogManager.GetLogger(typeof(RemoteLoginMessageHandler));
+        private static RemoteLoginMessageHandler instance;
+        private static readonly object lockObject = new object();
+        private RemoteLoginMessageHandler()
+        {
+        }
+        /// <summary>
+        /// Double-checked creation under lockObject yields one shared instance.
+        /// </summary>
+        public static RemoteLoginMessageHandler GetInstance()
+        {
+            if (instance == null)
+            {
+                lock (lockObject)
+                {
+                    if (instance == null)
+                    {
+                        instance = new RemoteLoginMessageHandler();
+                    }
+                }
+            }
+            return instance;
+        }
+        /// <summary>
+        /// Because this is async void, callers cannot await it or observe its exceptions.
+        /// </summary>
+        public async void processMessage(EventArgs eventArgs)
+        {
+        }
+    }
+}
