@@ -9,7 +9,6 @@ using System.Windows.Media;
 using log4net;
 using System.Timers;
 using lansaTor.ChatModule;
-using lansaTor.Common.ExtensionMethod;
 using lansaTor.Common.Utils;
 using lansaTor.Controllers;
 using lansaTor.InviteModule;

@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Controls;
 using lansaTor.Common.Utils;
-using lansaTor.Common.Utils.LocalDatabase;
+using static lansaTor.Common.Utils.LocalDatabase;
 using lansaTor.XrtcWrapper;
 using log4net;
 

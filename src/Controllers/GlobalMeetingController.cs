@@ -1,6 +1,5 @@
 using log4net;
 using System.Windows.Xps;
-using lansaTor.Controllers.Tips;
 using lansaTor.Models;
 using lansaTor.Utils;
 using lansaTor.XrtcWrapper;

@@ -1,5 +1,4 @@
 using lansaTor.Common.Utils;
-using lansaTor.SubtitleControl;
 using lansaTor.SubtitleModule;
 using lansaTor.Utils;
 using lansaTor.XrtcWrapper;

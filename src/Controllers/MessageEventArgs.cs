@@ -8,6 +8,6 @@ namespace lansaTor.Controllers
     public class MessageEventArgs : EventArgs
     {
         public string command { get; set; }
-        public object data { get; set; }
+        public dynamic data { get; set; }
     }
 }

@@ -1,9 +1,4 @@
-using lansaTor.Common.Configuration;
-using lansaTor.Common.Configuration.Settings;
-using lansaTor.Common.Logger;
-using lansaTor.Common.Settings;
 using lansaTor.Common.Utils;
-using lansaTor.lorriRoRTCSDK.Warp;
 using lansaTor.Utils;
 using log4net;
 using Newtonsoft.Json;

@@ -37,7 +37,7 @@ namespace lansaTor.Handler
         /// <summary>
         /// This logs the whole argument object as single-line JSON at debug level.
         /// </summary>
-        public void processMessage(EventArgs eventArgs)
+        public void ProcessMessage(EventArgs eventArgs)
         {
             _log.Debug("processMessage============" + eventArgs.ToJson(Formatting.None));
 

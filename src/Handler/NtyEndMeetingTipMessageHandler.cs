@@ -4,7 +4,6 @@ using Newtonsoft.Json;
 using lansaTor.Controllers;
 using lansaTor.TipsModule;
 using lansaTor.Common.Utils;
-using lansaTor.ViewModels;
 
 namespace lansaTor.Handler
 {

@@ -35,7 +35,7 @@ namespace lansaTor.Handler
         /// <summary>
         /// Because this is async void, callers cannot await it or observe its exceptions.
         /// </summary>
-        public async void processMessage(EventArgs eventArgs)
+        public async void ProcessMessage(EventArgs eventArgs)
         {
         }
     }

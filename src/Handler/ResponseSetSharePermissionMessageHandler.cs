@@ -33,7 +33,7 @@ namespace lansaTor.Handler
             }
             return instance;
         }
-        public void processMessage(EventArgs eventArgs)
+        public void ProcessMessage(EventArgs eventArgs)
         {
         }
     }

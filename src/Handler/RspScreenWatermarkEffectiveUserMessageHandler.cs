@@ -1,4 +1,3 @@
-using lansaTor.Cache;
 using lansaTor.Controllers;
 using lansaTor.TipsModule;
 using log4net;

@@ -1,5 +1,5 @@
 using System;
-using lansaTor.Common.Utils.LocalDatabase;
+using static lansaTor.Common.Utils.LocalDatabase;
 using lansaTor.Controllers;
 using lansaTor.SubtitleModule;
 using log4net;

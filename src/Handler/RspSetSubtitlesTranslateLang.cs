@@ -1,4 +1,4 @@
-using lansaTor.Common.Utils.LocalDatabase;
+using static lansaTor.Common.Utils.LocalDatabase;
 using lansaTor.Controllers;
 using lansaTor.SubtitleModule;
 using log4net;

@@ -10,7 +10,7 @@ using System.Net;
 using System.Net.Http;
 using System.Net.NetworkInformation;
 
-namespace lansaTor.idata
+namespace lansaTor.IData
 {
     /// <summary>
     /// Singleton that reads machine details once at first use and queues encrypted usage events for

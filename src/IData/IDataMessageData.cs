@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 using Newtonsoft.Json;
 
-namespace lansaTor.idata
+namespace lansaTor.IData
 {
     /// <summary>
     /// JsonProperty fixes the wire names, so renaming the members does not change the JSON.

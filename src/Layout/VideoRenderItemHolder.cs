@@ -10,7 +10,6 @@ using lansaTor.Controllers;
 using lansaTor.Models;
 using lansaTor.VideoRender;
 using log4net;
-using Size=lansaTor.Models.Size;
 using VideoRenderItem=lansaTor.VideoRender.VideoRenderItem;
 
 namespace lansaTor.Layout;

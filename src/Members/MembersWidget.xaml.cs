@@ -1,6 +1,5 @@
 using lansaTor.Common.Utils;
 using lansaTor.Controllers;
-using lansaTor.CustomControls;
 using lansaTor.Models;
 using lansaTor.TipsModule;
 using lansaTor.XrtcWrapper;

@@ -1,5 +1,5 @@
 using log4net;
-using lansaTor.Common.Utils.LocalDatabase;
+using static lansaTor.Common.Utils.LocalDatabase;
 using lansaTor.Controllers;
 using lansaTor.XrtcWrapper;
 using System;

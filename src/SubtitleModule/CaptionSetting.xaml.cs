@@ -6,7 +6,7 @@ using System.Windows.Threading;
 using lansaTor.Common.Utils;
 using lansaTor.Controllers;
 using lansaTor.Models;
-using lansaTor.Common.Utils.LocalDatabase;
+using static lansaTor.Common.Utils.LocalDatabase;
 using System.Net.Http;
 using System.Windows;
 using Newtonsoft.Json;

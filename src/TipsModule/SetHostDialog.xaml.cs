@@ -1,4 +1,3 @@
-using lansaTor.Common.Constant;
 using lansaTor.Common.Utils;
 using lansaTor.Controllers;
 using lansaTor.Models;

@@ -7,7 +7,7 @@ using System;
 using System.Windows;
 using lansaTor.XrtcWrapper;
 
-namespace lansaTor.Utils
+namespace lansaTor.Common.Utils
 {
     class CameraAndMicrophonePermissionChecker
     {

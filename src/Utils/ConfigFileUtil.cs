@@ -3,7 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 
-namespace lansaTor.Utils
+namespace lansaTor.Common.Utils
 {
     public class ConfigFileUtil
     {

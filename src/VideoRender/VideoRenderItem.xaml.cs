@@ -8,14 +8,9 @@ using lansaTor.Common;
 using lansaTor.Common.Utils;
 using Newtonsoft.Json;
 using lansaTor.Controllers;
-using lansaTor.Exports.Services;
 using lansaTor.Models;
 using lansaTor.XrtcWrapper;
-using lansaTor.Common.UI.IconFonts.Awesome;
-using lansaTor.Common.Helper;
 using System.Linq;
-using lansaTor.Models.Request;
-using lansaTor.Exports.Utils;
 
 namespace lansaTor.VideoRender;
 

@@ -6,9 +6,6 @@ using System.Windows;
 using lansaTor.Common;
 
 using lansaTor;
-using lansaTor.Common.KeyboardHook;
-using lansaTor.Common.Popup;
-using lansaTor.Common.Tool;
 using log4net;
 using lansaTor.Controllers;
 using lansaTor.XrtcWrapper;
@@ -18,17 +15,12 @@ using lansaTor.Models;
 using lansaTor.Layout;
 using System.Windows.Media;
 using lansaTor.Controlbar;
-using lansaTor.Model;
 using System.Windows.Threading;
 using System.Windows.Controls.Primitives;
 using System.Collections.Generic;
-using lansaTor.AccoutModule;
-using lansaTor.Common.Modals;
 using lansaTor.Utils;
-using Popup = lansaTor.Common.Popup;
 using NAudio.Wave;
 using Label = System.Windows.Controls.Label;
-using MessageBox = lansaTor.Common.Popup.MessageBox;
 using System.Windows.Media.Animation;
 
 namespace lansaTor.WindowContent

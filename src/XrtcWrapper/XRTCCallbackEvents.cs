@@ -14,7 +14,6 @@ using Disruptor;
 using Disruptor.Dsl;
 using lansaTor.Common.Utils;
 using lansaTor.Controllers;
-using lansaTor.Delegates;
 using lansaTor.IData;
 using lansaTor.Models;
 using lansaTor.TipsModule;
