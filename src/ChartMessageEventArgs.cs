@@ -1,3 +1,5 @@
+using lansaTor.Controllers;
+
 namespace lansaTor
 {
     /// <summary>

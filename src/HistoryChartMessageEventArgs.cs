@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using lansaTor.Controllers;
 
 namespace lansaTor
 {
