@@ -42,6 +42,11 @@ public partial class App : Application
     private Environment _currentEnvironment;
     private bool CrashedLastRun { get; set; }
     public int StartType { get; private set; } = 1;// 1-正常拉起  2-独立模式（无参数）
+    /// <summary>
+    /// Opt-in: set by nothing at startup, so logs are only collected and uploaded when a caller
+    /// turns it on.
+    /// </summary>
+    public static bool IsNeedUploadLog { get; set; }
     public string CurrentCaptionRightsServerURL
     {
         get
@@ -155,7 +160,7 @@ public partial class App : Application
         // sockets.
         XRTCCallbackEvents.OnEnterRoom += XRTCCallbackEvents_OnEnterRoom;
 
-        var mainIns = MainWindow.Instance();
+        var mainIns = lansaTor.MainWindow.Instance();
         mainIns.InitXrtc(RpcParam, false);
         mainIns.Show();
 
@@ -210,7 +215,6 @@ public partial class App : Application
             options.IsEnvironmentUser = true;
             options.AutoSessionTracking = true;
             options.IsGlobalModeEnabled = true;
-            options.EnableTracing = true;
             options.TracesSampleRate = 1.0;
             options.CaptureFailedRequests = true;
             options.Environment = env.ToString();
@@ -298,6 +302,22 @@ public partial class App : Application
     {
         return PhoneNumberRegex.Replace(input, "$1****$2");
     }
+
+    /// <summary>
+    /// Gives the process the application user model id, so its windows group with the launcher's
+    /// entry on the taskbar.
+    /// </summary>
+    private static void SetProcessParentAppId(string appId)
+    {
+        var result = SetCurrentProcessExplicitAppUserModelID(appId);
+        if (result != 0)
+        {
+            Log.Warn($"SetCurrentProcessExplicitAppUserModelID failed: {result}");
+        }
+    }
+
+    [System.Runtime.InteropServices.DllImport("shell32.dll", CharSet = System.Runtime.InteropServices.CharSet.Unicode)]
+    private static extern int SetCurrentProcessExplicitAppUserModelID(string appId);
 
     private void CheckMultiRun()
     {

@@ -614,7 +614,7 @@ namespace lansaTor.Controlbar
             });
         }
 
-        public void UpdateFocusState(bool isFocus)
+        public void UpdateFocusState(bool isFocus = false)
         {
             Dispatcher.Invoke(() =>
             {

@@ -6,7 +6,7 @@ namespace lansaTor.Controllers
 {
     /// <summary>
     /// Wraps commands as JSON. Send failures are logged and swallowed, so callers never see an
-    /// exception.
+    /// exception, unless they pass ignoreError: false.
     /// </summary>
     public static class CommandController
     {
@@ -17,7 +17,8 @@ namespace lansaTor.Controllers
         /// </summary>
         /// <param name="commandArgs"></param>
         /// <param name="showTips"></param>
-        public static void SendCommand(CommandArgs commandArgs, bool showTips = false)
+        /// <param name="ignoreError">false: a send failure is logged and rethrown to the caller</param>
+        public static void SendCommand(CommandArgs commandArgs, bool showTips = false, bool ignoreError = true)
         {
             try
             {
@@ -28,6 +29,10 @@ namespace lansaTor.Controllers
             catch (Exception e)
             {
                 CommandController.Log.Error("Failed to send text message to the server: " + e.Message, e);
+                if (!ignoreError)
+                {
+                    throw;
+                }
             }
         }
 

@@ -50,6 +50,7 @@ namespace lansaTor.Controllers
             XRTCCallbackEvents.OnSpeakingUserChange += XRTCCallbackEventsOnOnSpeakingUserChange;
 
             InternalEvents.ShareScreenStateChanged += OnShareScreenAvailable;
+            InternalEvents.OnIsFirstEstablishingConnectionEvent += InternalEvents_OnIsFirstEstablishingConnectionEvent;
         }
 
         private void InternalEvents_OnIsFirstEstablishingConnectionEvent()

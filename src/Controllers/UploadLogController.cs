@@ -43,7 +43,7 @@ namespace lansaTor.Controllers
             string zipFilePath = Path.Combine(logsPath, "uploadLogs.zip");
 
             //根据会议节点地址生成上传地址
-            UriBuilder uriBuilder = new UriBuilder(GlobalMeetingInfo.rpcParam.url);
+            UriBuilder uriBuilder = new UriBuilder(GlobalMeetingInfo.RpcParam.url);
             if (uriBuilder.Scheme == "wss")
             {
                 uriBuilder.Scheme = "https";
@@ -164,7 +164,7 @@ namespace lansaTor.Controllers
         /// <returns>上传成功返回true,失败返回false</returns>
         private static async Task<bool> UploadFileAsync(string filePath)
         {
-            if (GlobalMeetingInfo.rpcParam == null)
+            if (GlobalMeetingInfo.RpcParam == null)
             {
                 return false;
             }
@@ -175,8 +175,8 @@ namespace lansaTor.Controllers
                     // 添加文件到内容中
                     content.Add(new StreamContent(File.OpenRead(filePath)), "file", Path.GetFileName(filePath));
                     //设置请求头
-                    client.DefaultRequestHeaders.Add("x-session-id", GlobalMeetingInfo.rpcParam.sessionId);
-                    client.DefaultRequestHeaders.Add("x-biz-id", GlobalMeetingInfo.rpcParam.XBizId);
+                    client.DefaultRequestHeaders.Add("x-session-id", GlobalMeetingInfo.RpcParam.sessionId);
+                    client.DefaultRequestHeaders.Add("x-biz-id", GlobalMeetingInfo.RpcParam.XBizId);
                     client.DefaultRequestHeaders.Add("x-biz-ver", "1.9.0004");
                     // 发送 POST 请求
                     var isSuccess = false;

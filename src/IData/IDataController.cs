@@ -39,6 +39,11 @@ namespace lansaTor.IData
         /// </summary>
         private static string _product = "testsalog";
 
+        /// <summary>
+        /// Outside production every event body is also written to the log at Info level.
+        /// </summary>
+        private static bool _debugModel;
+
 
         private IDataController()
         {
@@ -65,6 +70,11 @@ namespace lansaTor.IData
                 }
             }
             return instance;
+        }
+
+        public void SetDebugModel(bool debugModel)
+        {
+            _debugModel = debugModel;
         }
 
         /// <summary>
@@ -175,8 +185,8 @@ namespace lansaTor.IData
                     {
                         dur = 3000,
                         id = Guid.NewGuid().ToString(),
-                        mid = GlobalMeetingInfo.meeting.MeetingId.ToString(),
-                        sid = GlobalMeetingInfo.rpcParam != null ? GlobalMeetingInfo.rpcParam.sessionId : "",
+                        mid = GlobalMeetingInfo.Meeting.MeetingId.ToString(),
+                        sid = GlobalMeetingInfo.RpcParam != null ? GlobalMeetingInfo.RpcParam.sessionId : "",
                         ts = platform.client_ts,
                         udmap = (map == null ? new Dictionary<string, string>() : map),
                         uid = GlobalMeetingInfo.LocalAccountId.ToString()
@@ -206,6 +216,10 @@ namespace lansaTor.IData
 
                     string msg = JsonConvert.SerializeObject(iDataMsg);
                     Log.Debug("埋点日志上报,msg:" + msg);
+                    if (_debugModel)
+                    {
+                        Log.Info("埋点日志上报(debug),msg:" + msg);
+                    }
 
                     // The encrypted text, not the JSON, is the request body, and its length sets
                     // the size parameter.
@@ -229,7 +243,7 @@ namespace lansaTor.IData
                         httpClient.DefaultRequestHeaders.Add("uuid", GlobalMeetingInfo.LocalAccountId.ToString());
                         // If no attendee comes back for the local account, this throws and the
                         // event is dropped.
-                        httpClient.DefaultRequestHeaders.Add("user_id", GlobalMeetingInfo.meeting.GetAttendeeByAccountId(GlobalMeetingInfo.LocalAccountId).tjUserId);
+                        httpClient.DefaultRequestHeaders.Add("user_id", GlobalMeetingInfo.Meeting.GetAttendeeByAccountId(GlobalMeetingInfo.LocalAccountId).tjUserId);
 
                         // size is the encrypted length in whole KB by integer division: 3000
                         // characters give 2, and anything under 1024 gives 0.

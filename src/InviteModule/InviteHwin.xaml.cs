@@ -89,7 +89,7 @@ public partial class InviteHwin : Window
         else
         {
             CommandController.SendCommand(new CommandArgs(){
-                command = "CALL_H323", data= new Md<string>(IpText.Text)},true);
+                command = "CALL_H323", data= new { ip = IpText.Text }},true);
         }
         await Task.Delay(400);
         Close();

@@ -61,7 +61,7 @@ public partial class LockHostTips : Window, INotifyPropertyChanged
             CommandController.SendCommand(new CommandArgs()
             {
                 command = "LOCK",
-                data = new Md<string>("off")
+                data = new { status = "off" }
             }, true);
         }
         OptAct();

@@ -100,7 +100,7 @@ namespace lansaTor.Layout
         /// </summary>
         /// <param name="isHide">当前状态</param>
         /// <date>2023/9/19 14:55:34</date>
-        public abstract void DelayHidePageBtn(bool isHide);
+        public abstract void DelayHidePageBtn(bool isHide = false);
 
         /// <summary>
         /// 会议视频展示区域是否独立全屏显示

@@ -69,13 +69,13 @@ namespace lansaTor.Members
         private int OnOffSort(MembersModel memberX, MembersModel memberY)
         {
             // Mic and camera on come first, then mic only, then camera only, then neither. Within
-            // the first three groups the newer ModyTime comes first (X=5, Y=3 gives -1). The last
+            // the first three groups the newer ModifyTime comes first (X=5, Y=3 gives -1). The last
             // group is ordered by earlier EnterMeetingTime.
             if (memberX.IsMic == 1 && memberX.IsCamera == 1)
             {
                 if (memberY.IsMic == 1 && memberY.IsCamera == 1)
                 {
-                    return memberY.ModyTime.CompareTo(memberX.ModyTime);
+                    return memberY.ModifyTime.CompareTo(memberX.ModifyTime);
                 }
                 else
                 {
@@ -91,7 +91,7 @@ namespace lansaTor.Members
                 }
                 else if (memberY.IsMic == 1)
                 {
-                    return memberY.ModyTime.CompareTo(memberX.ModyTime);
+                    return memberY.ModifyTime.CompareTo(memberX.ModifyTime);
                 }
                 else
                 {
@@ -109,7 +109,7 @@ namespace lansaTor.Members
                 {
                     if (memberX.IsCamera == 1 && memberY.IsCamera == 1)
                     {
-                        return memberY.ModyTime.CompareTo(memberX.ModyTime);
+                        return memberY.ModifyTime.CompareTo(memberX.ModifyTime);
                     }
                     else
                     {

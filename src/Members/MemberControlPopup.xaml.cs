@@ -304,6 +304,7 @@ namespace lansaTor.Members
         private void ClickFixVideo(object sender, MouseButtonEventArgs e)
         {
             _popup.IsOpen = false;
+            MainWindow.Instance().MeetingRoom.OnFocusVideoChanged(_currentAid, true);
         }
 
         private void ClickFocusVideo(object sender, MouseButtonEventArgs e)

@@ -357,10 +357,11 @@ namespace lansaTor.Members
                     new CommandArgs
                     {
                         command = "ASK_SOUND_SWITCH",
-                        data = new af<string, string>(
+                        data = new
+                        {
                             accountId,
-                            state
-                        )
+                            status = state
+                        }
                     }, true);
             }
 

@@ -1087,7 +1087,7 @@ namespace lansaTor.Members
             if (GlobalMeetingInfo.LocalAccountId == GlobalMeetingInfo.Meeting.Creator)
             {
                 var data = new Tuple<string, RoleEnum, string>(GlobalMeetingInfo.LocalAccountId,
-                    RoleEnum.CREATOR_AND_INITIATOR, GlobalMeetingInfo.Meeting.Initiator);
+                    RoleEnum.InferiorMainSpeaker, GlobalMeetingInfo.Meeting.Initiator);
                 CommandController.SendCommand(new CommandArgs { command = "SET_ROLE", data = data });
             }
         }

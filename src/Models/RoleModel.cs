@@ -56,7 +56,7 @@ namespace lansaTor.Models
         /// </summary>
         /// <param name="role"></param>
         /// <returns></returns>
-        public static bool IsHost(int role)
+        public static bool IsHost(this int role)
         {
             // Only MainSpeaker (2) and InferiorMainSpeaker (3) count as host; Creator (1) does
             // not.
@@ -72,7 +72,7 @@ namespace lansaTor.Models
         /// </summary>
         /// <param name="role"></param>
         /// <returns></returns>
-        public static bool IsLianXiHost(int role)
+        public static bool IsLianXiHost(this int role)
         {
             // 4 and 5 are role values with no RoleEnum member, so they are compared as plain
             // numbers.
@@ -88,7 +88,7 @@ namespace lansaTor.Models
         /// </summary>
         /// <param name="role"></param>
         /// <returns></returns>
-        public static bool IsAttendee(int role)
+        public static bool IsAttendee(this int role)
         {
             if (role == (int)RoleEnum.Focus || role == (int)RoleEnum.Attendee)
             {

@@ -7,6 +7,7 @@ using System.Windows.Input;
 using lansaTor.Common.Utils;
 using lansaTor.Controlbar;
 using lansaTor.Controllers;
+using lansaTor.XrtcWrapper;
 using log4net;
 using SharpVectors.Converters;
 
@@ -225,6 +226,31 @@ namespace lansaTor.ScreenShare
                 lansaTor.Common.Utils.ConfigFileUtil.WriteConfigFile(setting);
             }
             this.Close();
+        }
+
+        /// <summary>
+        /// Starts capture of the checked tile. Reached again from the share bar's "new share",
+        /// the capture is already running, so only its source changes.
+        /// </summary>
+        private void Btn_share_Click(object sender, MouseButtonEventArgs e)
+        {
+            var item = screen_lists.Children.OfType<ShareWindowItem>()
+                .Concat(app_lists.Children.OfType<ShareWindowItem>())
+                .FirstOrDefault(i => i.IsChecked);
+            if (item == null)
+            {
+                return;
+            }
+
+            Log.Info($"开始共享：{item.GetTitle()}");
+            XRTCApi.StartScreenCapture(item.GetShareType(), item.GetWindowForHWND());
+            var state = LocalStateManagement.GetInstance();
+            if (state.LocalSharingScreenStatus != LocalStateManagement.SharingScreenStatusEnum.Started)
+            {
+                state.LocalSharingScreenStatus = LocalStateManagement.SharingScreenStatusEnum.Started;
+                new ShareHeadBar().Show();
+            }
+            Close();
         }
 
         /// <summary>

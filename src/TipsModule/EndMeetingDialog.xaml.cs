@@ -76,6 +76,12 @@ namespace lansaTor.TipsModule
 
     public class EndMeetingArgs
     {
+        public enum EndType
+        {
+            Leave_Mt = 0,
+            End_Mt = 1,
+        }
+
         public int _state;
 
         public EndMeetingArgs(int state)

@@ -201,7 +201,7 @@ public class VideoRenderWPF : Image, IDisposable
         }
     }
 
-    public void StopPaint(bool stop)
+    public void StopPaint(bool stop = true)
     {
         _stopPaint = stop;
     }

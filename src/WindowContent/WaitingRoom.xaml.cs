@@ -22,8 +22,7 @@ namespace lansaTor.WindowContent
         {
             InitializeComponent();
             Loaded += Window_Loaded;
-            // These are static events, so the handlers keep this view reachable for as long as the
-            // app runs.
+            // These are static events; EnterMeeting removes the handlers once the user is admitted.
             MessageEvents.OnNtyEnterRoomEvent += EnterMeeting;
             MessageEvents.OnNtyRemoveFromWaitingRoomEvent += RemoveFromWaitingRoom;
             InternalEvents.OnMainWindowClose += InternalEvents_OnWaitingRoomWindowClose;
@@ -49,6 +48,9 @@ namespace lansaTor.WindowContent
                     return;
                 }
                 Log.Debug("等候室入会");
+                MessageEvents.OnNtyEnterRoomEvent -= EnterMeeting;
+                MessageEvents.OnNtyRemoveFromWaitingRoomEvent -= RemoveFromWaitingRoom;
+                InternalEvents.OnMainWindowClose -= InternalEvents_OnWaitingRoomWindowClose;
                 CloseRtc("3");
             }));
         }
@@ -138,7 +140,7 @@ namespace lansaTor.WindowContent
             // websocket is closed; leave type "3" then continues into the meeting instead of
             // exiting.
             await Task.Delay(1000);
-            RtcMessageController.CloseWebsocketClient();
+            RtcMessageController.CloseWebsocketClient(true);
             if (leaveType == "3")
                 MainWindow.MainInstance.EnterRoomAct();
         }

@@ -54,7 +54,7 @@ public static class JsonExtends
         StringEscapeHandling = StringEscapeHandling.EscapeNonAscii
     };
 
-    public static bool IsPropertyExist(JObject? jsonObj, string propertyName)
+    public static bool IsPropertyExist(this JObject? jsonObj, string propertyName)
     {
         if (jsonObj == null)
         {
