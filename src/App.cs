@@ -59,6 +59,7 @@ public partial class App : Application
     
     public App()
     {
+        InitializeComponent();
         var directoryPath = Path.GetDirectoryName(Assembly.GetEntryAssembly()?.Location);
         if (directoryPath != null)
         {

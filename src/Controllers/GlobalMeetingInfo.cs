@@ -349,6 +349,7 @@ namespace lansaTor.Controllers
         {
             lock (TransResultLockObject)
             {
+                SubtitleController.GetInstance().ParseOneTransResultMessage(transResultMessage, TransResultMessages);
             }
         }
 

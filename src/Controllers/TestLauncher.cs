@@ -1,4 +1,6 @@
+using lansaTor.Common.Utils;
 using lansaTor.Models;
+using lansaTor.TestLoginModule;
 using lansaTor.Utils;
 using log4net;
 using Newtonsoft.Json;
@@ -148,9 +150,6 @@ namespace lansaTor.Controllers
                 rtcUrlParam.token = (string)createMeetgingResponse.biz["token"];
                 rtcUrlParam.sid = SessionId;
 
-                App mainWindow = (App)App.Current;
-                mainWindow.startType = 2;
-
                 // 封装RpcParam
                 var rpcParam = new RpcParam
                 {
@@ -177,12 +176,10 @@ namespace lansaTor.Controllers
                 //将accpuntId和meetingId放入ThreadContext中供log4net打印
                 log4net.ThreadContext.Properties["AccountId"] = rpcParam.accountId;
                 log4net.ThreadContext.Properties["MeetingId"] = rpcParam.meetingId;
-                //缓存会议信息
+                //缓存会议信息（日志上传地址取自缓存的 RpcParam）
                 GlobalMeetingInfo.CacheMeetingInfo(rpcParam);
-                //初始化会议控制器
-                var controller = GlobalMeetingController.instance;
-                //连接rtc
-                mainWindow.ConnectXRtc(rpcParam, rtcUrlParam.pmi, rtcUrlParam.accountId.ToString(), Username);
+                //交给测试登录回调：App.OnStartup 设置启动方式、缓存会议信息并进入房间
+                LoginWindow.Instance().Login(rpcParam);
                 //启动日志上传任务
                 if (App.IsNeedUploadLog)
                 {
@@ -289,9 +286,6 @@ namespace lansaTor.Controllers
                 rtcUrlParam.token = (string)joinRresponse.biz["token"];
                 rtcUrlParam.sid = SessionId;
 
-                App mainWindow = (App)App.Current;
-                mainWindow.startType = 2;
-
                 // 封装RpcParam
                 var rpcParam = new RpcParam
                 {
@@ -317,12 +311,8 @@ namespace lansaTor.Controllers
                 //将accpuntId和meetingId放入ThreadContext中供log4net打印
                 log4net.ThreadContext.Properties["AccountId"] = rpcParam.accountId;
                 log4net.ThreadContext.Properties["MeetingId"] = rpcParam.meetingId;
-                //缓存会议信息
-                GlobalMeetingInfo.CacheMeetingInfo(rpcParam);
-                //初始化会议控制器
-                var controller = GlobalMeetingController.instance;
-                //连接rtc
-                mainWindow.ConnectXRtc(rpcParam, rtcUrlParam.pmi, rtcUrlParam.accountId.ToString(), Username!);
+                //交给测试登录回调：App.OnStartup 设置启动方式、缓存会议信息并进入房间
+                LoginWindow.Instance().Login(rpcParam);
 
             }
             else

@@ -1,6 +1,7 @@
 using lansaTor.Common.Utils;
 using lansaTor.Controllers;
 using log4net;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
@@ -32,12 +33,12 @@ namespace lansaTor.Handler
         }
 
         /// <summary>
-        /// This override does nothing. Language changes arrive through processMessage with the raw
-        /// JSON string instead.
+        /// Hands the message's data, as JSON text, on to processMessage.
         /// </summary>
         public void ProcessMessage(EventArgs eventArgs)
         {
-
+            JObject data = ((MessageEventArgs)eventArgs).data;
+            processMessage(data?.ToString(Formatting.None));
         }
 
         public void processMessage(string message)

@@ -33,8 +33,15 @@ namespace lansaTor.Handler
             }
             return instance;
         }
+        /// <summary>
+        /// Mirrors NtyTranslateChanged: only "on" allows transcription; the UI reads the flag when
+        /// OnNtyTranscribeChangedEvent is raised after this.
+        /// </summary>
         public void ProcessMessage(EventArgs eventArgs)
         {
+            MessageEventArgs e = (MessageEventArgs)eventArgs;
+            string status = e.data["status"];
+            GlobalMeetingInfo.Meeting.AllowTranscribe = status == "on";
         }
     }
 }

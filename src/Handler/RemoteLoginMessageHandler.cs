@@ -1,6 +1,8 @@
 using lansaTor.Controllers;
+using lansaTor.WindowContent;
 using log4net;
 using System;
+using System.Windows;
 
 namespace lansaTor.Handler
 {
@@ -37,6 +39,17 @@ namespace lansaTor.Handler
         /// </summary>
         public async void ProcessMessage(EventArgs eventArgs)
         {
+            // Only the waiting room reacts (tip, leave, exit); in the meeting FORCE_OCCUPY covers
+            // a login elsewhere. The view is read and called on the UI thread.
+            Application.Current.Dispatcher.InvokeAsync(() =>
+            {
+                if (MainWindow.Instance().IsShowWaitingRoom()
+                    && MainWindow.Instance().MainContent.Content is WaitingRoom waitingRoom)
+                {
+                    _log.Info("异地登录，退出等候室");
+                    waitingRoom.OnRemoteLogin();
+                }
+            });
         }
     }
 }

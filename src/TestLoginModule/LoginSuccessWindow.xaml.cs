@@ -42,9 +42,9 @@ namespace lansaTor.TestLoginModule
             string password = passwordBox.Password;
             // A non-zero meetingId in the cached meeting means a meeting is already held, so a
             // second create is refused before any request is sent.
-            if (GlobalMeetingInfo.meeting != null && GlobalMeetingInfo.meeting.meetingId != 0)
+            if (GlobalMeetingInfo.Meeting != null && GlobalMeetingInfo.Meeting.MeetingId != 0)
             {
-                MessageBox.Show($"您已在会中（会议号：{GlobalMeetingInfo.meeting.pmi}，密码：{GlobalMeetingInfo.meeting.password}），创会失败", "提示", MessageBoxButton.OK, MessageBoxImage.Warning);
+                MessageBox.Show($"您已在会中（会议号：{GlobalMeetingInfo.Meeting.Pmi}，密码：{GlobalMeetingInfo.Meeting.Password}），创会失败", "提示", MessageBoxButton.OK, MessageBoxImage.Warning);
                 return;
             }
             // 发起创会
@@ -54,7 +54,8 @@ namespace lansaTor.TestLoginModule
 
         private void CancelCreateMeetingButton_Click(object sender, RoutedEventArgs e)
         {
-
+            // 取消：关闭窗口，登录未完成则退出程序（LoginWindow）
+            Close();
         }
 
         private void JoinMeetingButton_Click(object sender, RoutedEventArgs e)
@@ -73,9 +74,9 @@ namespace lansaTor.TestLoginModule
 
             // Same guard as creating: joining is refused while a cached meeting with a non-zero
             // meetingId exists.
-            if (GlobalMeetingInfo.meeting != null && GlobalMeetingInfo.meeting.meetingId != 0)
+            if (GlobalMeetingInfo.Meeting != null && GlobalMeetingInfo.Meeting.MeetingId != 0)
             {
-                MessageBox.Show($"您已在会中（会议号：{GlobalMeetingInfo.meeting.pmi}，密码：{GlobalMeetingInfo.meeting.password}），加会失败", "提示", MessageBoxButton.OK, MessageBoxImage.Warning);
+                MessageBox.Show($"您已在会中（会议号：{GlobalMeetingInfo.Meeting.Pmi}，密码：{GlobalMeetingInfo.Meeting.Password}），加会失败", "提示", MessageBoxButton.OK, MessageBoxImage.Warning);
                 return;
             }
             // 发起加会
@@ -85,7 +86,8 @@ namespace lansaTor.TestLoginModule
 
         private void CancelJoinMeetingButton_Click(object sender, RoutedEventArgs e)
         {
-
+            // 取消：关闭窗口，登录未完成则退出程序（LoginWindow）
+            Close();
         }
 
     }

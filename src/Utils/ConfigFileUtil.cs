@@ -13,11 +13,12 @@ namespace lansaTor.Common.Utils
         static ConfigFileUtil()
         {
             string appDataPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
-            // The config file sits under the logs folder in roaming AppData. File.Create throws if
-            // that folder does not exist.
+            // The config file sits under the logs folder in roaming AppData. The folder is created
+            // here too, since the test login reads the file before the log config creates it.
             filePath = appDataPath + "\\lansaTor\\logs\\lansaTorConfig.txt";
             if (!File.Exists(filePath))
             {
+                Directory.CreateDirectory(appDataPath + "\\lansaTor\\logs");
                 File.Create(filePath).Close();
             }
         }

@@ -674,6 +674,29 @@ namespace lansaTor.XrtcWrapper
             setSubStreamEncoderParam(ref _mScreenCaptureEncParam);
         }
 
+        public static List<XRTCDeviceInfo> GetDeviceList(XRTCDeviceType deviceType)
+        {
+            int count = 0;
+            nint listPtr = getDeviceList(deviceType, ref count);
+            List<XRTCDeviceInfo> devices = new List<XRTCDeviceInfo>();
+            // The array stays owned by the engine (there is no release export), so each entry is
+            // copied out here. A null pointer means no devices.
+            int itemSize = Marshal.SizeOf<XRTCDeviceInfo>();
+            for (int i = 0; listPtr != IntPtr.Zero && i < count; i++)
+            {
+                devices.Add(Marshal.PtrToStructure<XRTCDeviceInfo>(IntPtr.Add(listPtr, i * itemSize)));
+            }
+            return devices;
+        }
+
+        public static XRTCDeviceInfo GetCurrentDeviceInfo(XRTCDeviceType deviceType)
+        {
+            nint infoPtr = getCurrentDevice(deviceType);
+            // With no current device the engine returns null; index -1 tells the callers, which
+            // test index >= 0, that there is none.
+            return infoPtr == IntPtr.Zero ? new XRTCDeviceInfo { index = -1 } : Marshal.PtrToStructure<XRTCDeviceInfo>(infoPtr);
+        }
+
         public static string GetDefaultDeviceId(XRTCDeviceType deviceType)
         {
             return Marshal.PtrToStringAnsi(getDefaultDevice(deviceType));

@@ -1,5 +1,16 @@
 namespace lansaTor.XrtcWrapper;
 /// <summary>
+/// The reason passed to the exit-room callback. The numbers are those of the stand-in library
+/// (stubs/XrtcWrapper), which reports SELF_EXIT (0) when the local user leaves.
+/// </summary>
+public enum XRTCExitReason
+{
+    SELF_EXIT = 0,
+    BE_KICKED = 1,
+    ROOM_DISBANDED = 2,
+    REPEAT_LOGIN = 3
+}
+/// <summary>
 /// Codes must equal the native library's numbers. Declaration order does not follow their value, so
 /// look a code up by value only. An int from native code that matches no member still casts to this
 /// enum, and Enum.IsDefined reports false for it.
@@ -240,7 +251,25 @@ public enum XRTCLiteAVError
     ERR_JNI_NEW_BYTE_ARRAY_ERROR = -5006,
     ERR_JNI_OTHER_ERROR = -5099,
     ERR_GET_SURFACE_ERROR = -5200,
-    ERR_SET_PARAM_ERROR = -5201
+    ERR_SET_PARAM_ERROR = -5201,
+    /// <summary>
+    /// Enter-room codes whose native numbers are not known; these are the stand-in library's
+    /// numbers, kept apart from every code above.
+    /// </summary>
+    ERR_USER_PASSWORD_INVALID = -3340,
+    ERR_USER_IS_FULL = -3341,
+    ERR_USER_KEY_INVALID = -3342,
+    ERR_USER_INVALID = -3343,
+    ERR_ROOM_REQUEST_TOKEN_TIMEOUT = -3344,
+    ERR_ROOM_ALREADY_EXIST = -3345,
+    ERR_ROOM_INVALID = -3346
+}
+/// <summary>
+/// Warning codes of the onWarning callback. No code is named by this program; a code arrives as
+/// its number and is only logged.
+/// </summary>
+public enum XRTCLiteAVWarning
+{
 }
 /// <summary>
 /// C# structs lay out their fields in sequence by default, so the order and types of these fields
@@ -437,7 +466,11 @@ public enum XRTCScreenCaptureSourceType
     XRTCScreenCaptureSourceTypeUnknown = -1,
     XRTCScreenCaptureSourceTypeWindow,
     XRTCScreenCaptureSourceTypeScreen,
-    XRTCScreenCaptureSourceTypeCustom
+    XRTCScreenCaptureSourceTypeCustom,
+    /// <summary>
+    /// The name the share window uses for a window source: the same value as Window.
+    /// </summary>
+    XRTCScreenCaptureSourceTypeApplication = XRTCScreenCaptureSourceTypeWindow
 }
 public enum XRTCSnapshotSourceType
 {
@@ -626,4 +659,39 @@ public enum XRTCVideoQosPreference
 {
     XRTCVideoQosPreferenceSmooth = 1,
     XRTCVideoQosPreferenceClear
+}
+/// <summary>
+/// Encoder resolutions; the numbers are those of the stand-in library (stubs/XrtcWrapper).
+/// </summary>
+public enum XRTCVideoResolution
+{
+    XRTCVideoResolution_960_540 = 0,
+    XRTCVideoResolution_1280_720 = 1,
+    XRTCVideoResolution_1920_1080 = 2
+}
+public enum XRTCVideoResolutionMode
+{
+    XRTCVideoResolutionModeLandscape = 0
+}
+public enum XRTCVideoRotation
+{
+    XRTCVideoRotation0 = 0
+}
+/// <summary>
+/// Large is the main camera stream, Small its low-resolution copy and Sub the screen-share stream.
+/// </summary>
+public enum XRTCVideoStreamType
+{
+    XRTCVideoStreamTypeLarge = 0,
+    XRTCVideoStreamTypeSmall = 1,
+    XRTCVideoStreamTypeSub = 2
+}
+/// <summary>
+/// One element of the native array the user-voice-volume callback passes. userId has no MarshalAs,
+/// so it is read as an ANSI string like the userId of XRTCQualityInfo.
+/// </summary>
+public struct XRTCVolumeInfo
+{
+    public string userId;
+    public uint volume;
 }

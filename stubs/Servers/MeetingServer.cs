@@ -1,0 +1,128 @@
+// Stand-in for the meeting signalling server (the "meeting node") and the HTTP API on the same host: a plain
+// stand-in on a loopback port. On connect it sends {"action":"started"} and NOTIFY_MEETING_INFO listing the
+// connected users (from each URL's accountId and name); it answers PING with PONG and QUERY_MEETING_TIME with
+// RSP_QUERY_MEETING_TIME, and the HTTP paths with the fields their callers read. Every other frame is only
+// recorded; a person or a test sends the server's side with SendToAllAsync.
+using System;
+using System.Linq;
+using System.Net.WebSockets;
+using System.Text.Json.Nodes;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace lansaTor.Servers;
+
+public sealed class MeetingServer : StandInServer
+{
+    private static readonly object[] Langs = { new { key = "cn", value = "中文" }, new { key = "en", value = "English" } };
+
+    private string _hostAccountId;
+
+    /// <param name="port">Loopback port; 0 picks a free one (see Port).</param>
+    public MeetingServer(int port = 8800) : base(port)
+    {
+    }
+
+    /// <summary>The token the getToken calls hand out.</summary>
+    public string Token { get; set; } = "stand-in-token";
+
+    /// <summary>NOTIFY_MEETING_INFO's title.</summary>
+    public string Title { get; set; } = "Test meeting";
+
+    /// <summary>Meeting start, ms since 1970; RSP_QUERY_MEETING_TIME answers the time since then.</summary>
+    public long StartTime { get; } = DateTimeOffset.Now.ToUnixTimeMilliseconds();
+
+    protected override async Task OnConnectedAsync(WebSocket ws, Request request)
+    {
+        // The first account that connects is the host (role 2), every other one an attendee (role 8).
+        Interlocked.CompareExchange(ref _hostAccountId, request.Query["accountId"] ?? "", null);
+        await SendAsync(ws, "{\"action\":\"started\"}");
+        await SendToAllAsync(MeetingInfo());
+    }
+
+    protected override async Task OnFrameAsync(WebSocket ws, JsonObject frame)
+    {
+        switch (CommandOf(frame))
+        {
+            case "PING":
+                await SendAsync(ws, "{\"command\":\"PONG\"}");
+                break;
+            case "QUERY_MEETING_TIME":
+                await SendAsync(ws, Frame("RSP_QUERY_MEETING_TIME", new { time = DateTimeOffset.Now.ToUnixTimeMilliseconds() - StartTime }));
+                break;
+        }
+    }
+
+    /// <summary>NOTIFY_MEETING_INFO with every connected account (the latest connection of each) in attendeeList.</summary>
+    public string MeetingInfo()
+    {
+        var attendees = ConnectedRequests.OrderBy(r => r.At).GroupBy(r => r.Query["accountId"] ?? "").Select(g =>
+        {
+            var q = g.Last().Query;
+            var host = g.Key == _hostAccountId;
+            return new
+            {
+                accountId = g.Key,
+                name = q["name"] ?? g.Key,
+                realName = q["name"] ?? g.Key,
+                tjUserId = g.Key,
+                role = host ? 2 : 8,
+                initiator = host,
+                meetingId = long.TryParse(q["meetingId"], out var meetingId) ? meetingId : 0,
+                pmi = q["pmi"] ?? "",
+                deviceType = int.TryParse(q["deviceType"], out var deviceType) ? deviceType : 8,
+                deviceId = long.TryParse(q["deviceId"], out var deviceId) ? deviceId : 0,
+                lang = q["lang"] ?? "cn",
+                cameraForbid = q["cameraForbid"] == "True",
+                soundForbid = q["soundForbid"] == "True",
+                joinTime = g.Last().At.ToUnixTimeMilliseconds()
+            };
+        }).ToList();
+        return Frame("NOTIFY_MEETING_INFO", new
+        {
+            title = Title,
+            allSoundOff = false,
+            allowSelfRelieve = true,
+            allowTranscribe = false,
+            chatRange = 1,
+            globalPerspectiveUserIds = Array.Empty<long>(),
+            specifyMemberUserIds = Array.Empty<long>(),
+            videoScreenUserIds = Array.Empty<long>(),
+            focusUserIds = Array.Empty<string>(),
+            @lock = false,
+            startTime = StartTime,
+            initiator = _hostAccountId ?? "",
+            shareRange = 1,
+            creator = _hostAccountId ?? "",
+            feeType = 0,
+            meetingRemindTime = 0,
+            meetingLimitTime = 0,
+            waitingRoom = false,
+            attendeeSubtitlesStatus = false,
+            trialRemainingTime = 0,
+            attendeeList = attendees
+        });
+    }
+
+    protected override (int Status, object Body) AnswerHttp(Request request)
+    {
+        object biz = request.RawUrl.Split('?')[0] switch
+        {
+            "/L1_mtp/app/getToken" or "/L1_mtp/third-party/getToken" => new { token = Token },
+            "/L1_mtp/app/remain/trans/duration" => new { totalQutas = 3600L },
+            "/L1_mtp/app/subtitles/sysConfig" or "/L1_mtp/third-party/subtitles/sysConfig" =>
+                new { subtitlesSysConfig = new { lang = Langs, translateLang = Langs } },
+            "/user/app/user/service/meeting" => new { enterpriseAllocate = new[] { 1 }, effectiveMeetingRooms = new[] { 1 } },
+            "/user/sys/getSysConfig" => request.Query["configKey"] switch
+            {
+                "FX_QRCODE_SWITCH" => "1",
+                "FX_QRCODE_URLS" => new[] { new { picUrl = $"http://127.0.0.1:{Port}/", title = "客服" } },
+                "FX_QRCODE_TIPS" or "FX_QRCODE_EXTERNAL_TIPS" => "扫码联系客服",
+                _ => null
+            },
+            "/log/app/uploadLogZip" => "",
+            _ => null
+        };
+        return biz == null ? base.AnswerHttp(request) : (200, new { retcode = "000000", desc = "success", biz });
+    }
+}
