@@ -939,6 +939,9 @@ namespace lansaTor.Controlbar
         private void AIService_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             Log.Info("点击了AI服务");
+            AIServiceViewCtr.Attach(AIServicePop);
+            AIServiceViewCtr.Init(0);
+            AIServicePop.IsOpen = true;
         }
 
         /// 邀请

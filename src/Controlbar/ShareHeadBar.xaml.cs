@@ -520,7 +520,7 @@ namespace lansaTor.Controlbar
             // MouseLeave on the panel. Keeping the expanded panel while any of these popups is
             // open stops it from collapsing under the user.
             if (AudioPopup.IsOpen || CameraPopup.IsOpen || MoreMenu.IsOpen || ShareRangePop.IsOpen ||
-                MeetingInfoPop.IsOpen || WaterMarkPop.IsOpen || InvitePop.IsOpen || CaptionPop.IsOpen)
+                MeetingInfoPop.IsOpen || WaterMarkPop.IsOpen || InvitePop.IsOpen || CaptionPop.IsOpen || AIServicePop.IsOpen)
             {
                 return;
             }
@@ -867,6 +867,9 @@ namespace lansaTor.Controlbar
         private void AIService_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             e.Handled = true;
+            AIServiceViewCtr.Attach(AIServicePop);
+            AIServiceViewCtr.Init(1);
+            AIServicePop.IsOpen = true;
         }
 
         private void Participant_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)

@@ -61,6 +61,10 @@ namespace lansaTor.SubtitleModule
         
         private void GoToBottomClick(object sender, MouseButtonEventArgs e)
         {
+            if (SubtitleView.Items.Count > 0)
+            {
+                SubtitleView.ScrollIntoView(SubtitleView.Items[SubtitleView.Items.Count - 1]);
+            }
         }
 
         private void SubtitleScrollChanged(object sender, ScrollChangedEventArgs e)

@@ -60,6 +60,12 @@ public abstract class StandInServer : IDisposable
 
     public int ClientCount => _clients.Count;
 
+    /// <summary>
+    /// While set, a WebSocket upgrade is recorded and then waits for this task before it is
+    /// accepted, so a caller can act between the client's request and the open.
+    /// </summary>
+    public Task AcceptGate { get; set; }
+
     public void Start()
     {
         _listener.Prefixes.Add($"http://127.0.0.1:{Port}/");
@@ -195,9 +201,13 @@ public abstract class StandInServer : IDisposable
                 return;
             }
 
+            Record(_requests, request);
+            if (AcceptGate != null)
+            {
+                await AcceptGate;
+            }
             ws = (await context.AcceptWebSocketAsync(null)).WebSocket;
             _clients[ws] = (request, new SemaphoreSlim(1, 1));
-            Record(_requests, request);
             Write("connected " + req.RawUrl);
             await OnConnectedAsync(ws, request);
             await ReceiveLoop(ws);
