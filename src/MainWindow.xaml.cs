@@ -7,6 +7,7 @@ using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Threading;
 using lansaTor.Controllers;
+using lansaTor.InviteModule;
 using lansaTor.Models;
 using lansaTor.TipsModule;
 using lansaTor.Utils;
@@ -249,32 +250,7 @@ public partial class MainWindow : Window
     /// </summary>
     public void CopyOpt()
     {
-        var meeting = GlobalMeetingInfo.Meeting;
-        var inviter = meeting.GetAttendeeByAccountId(GlobalMeetingInfo.LocalAccountId)?.name ?? GlobalMeetingInfo.LocalAttendeeName;
-        string copyContext;
-        if (GlobalMeetingInfo.IsThirdParty)
-        {
-            copyContext = string.Format("{0} 邀请您加入【{1}】\n\n会议号：{2} 会议密码: {3}",
-                inviter, meeting.Title, meeting.Pmi, meeting.Password);
-        }
-        else
-        {
-            var uriBuilder = new UriBuilder(meeting.JoinUrl);
-            var copyLink = uriBuilder.Scheme + "://" + uriBuilder.Host + "/download.html";
-            copyContext = string.Format("{0} 邀请您加入【{1}】\n\n点击链接直接加入会议：{2}\n\n会议号：{3} 会议密码: {4}\n\n最新版本下载地址：{5}",
-                inviter, meeting.Title, meeting.JoinUrl, meeting.Pmi, meeting.Password, copyLink);
-        }
-
-        try
-        {
-            Clipboard.SetDataObject(copyContext);
-            InternalEvents.TriggerMainWindowTopTipChanged("复制成功");
-        }
-        catch (Exception e)
-        {
-            Log.Info("打开剪切板异常" + e.Message);
-            InternalEvents.TriggerMainWindowTopTipChanged("复制失败");
-        }
+        InvitePopup.CopyOpt();
     }
 
     /// <summary>

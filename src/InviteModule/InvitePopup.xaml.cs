@@ -84,7 +84,7 @@ public partial class InvitePopup : UserControl
         }
     }
 
-    private void CopyOpt()
+    internal static void CopyOpt()
     {
         UriBuilder uriBuilder = new UriBuilder(GlobalMeetingInfo.Meeting.JoinUrl);
         string copyLink = uriBuilder.Scheme + "://" + uriBuilder.Host + "/download.html";
