@@ -306,19 +306,12 @@ public partial class App : Application
 
     /// <summary>
     /// Gives the process the application user model id, so its windows group with the launcher's
-    /// entry on the taskbar.
+    /// entry on the taskbar. The taskbar manager makes the shell call.
     /// </summary>
     private static void SetProcessParentAppId(string appId)
     {
-        var result = SetCurrentProcessExplicitAppUserModelID(appId);
-        if (result != 0)
-        {
-            Log.Warn($"SetCurrentProcessExplicitAppUserModelID failed: {result}");
-        }
+        TaskbarManager.Instance.ApplicationId = appId;
     }
-
-    [System.Runtime.InteropServices.DllImport("shell32.dll", CharSet = System.Runtime.InteropServices.CharSet.Unicode)]
-    private static extern int SetCurrentProcessExplicitAppUserModelID(string appId);
 
     private void CheckMultiRun()
     {

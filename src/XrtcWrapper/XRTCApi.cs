@@ -678,15 +678,9 @@ namespace lansaTor.XrtcWrapper
         {
             int count = 0;
             nint listPtr = getDeviceList(deviceType, ref count);
-            List<XRTCDeviceInfo> devices = new List<XRTCDeviceInfo>();
             // The array stays owned by the engine (there is no release export), so each entry is
             // copied out here. A null pointer means no devices.
-            int itemSize = Marshal.SizeOf<XRTCDeviceInfo>();
-            for (int i = 0; listPtr != IntPtr.Zero && i < count; i++)
-            {
-                devices.Add(Marshal.PtrToStructure<XRTCDeviceInfo>(IntPtr.Add(listPtr, i * itemSize)));
-            }
-            return devices;
+            return listPtr == IntPtr.Zero ? new List<XRTCDeviceInfo>() : listPtr.IntPtrToStructureList<XRTCDeviceInfo>(count);
         }
 
         public static XRTCDeviceInfo GetCurrentDeviceInfo(XRTCDeviceType deviceType)
