@@ -1462,7 +1462,7 @@ namespace lansaTor.Controlbar
             CommandController.SendCommand(new CommandArgs
             {
                 command = "SET_SHARE_RANGE",
-                data = new { range }
+                data = new { shareRange = range }
             },true);
         }
 

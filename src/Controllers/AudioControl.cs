@@ -306,8 +306,8 @@ namespace lansaTor.Controllers
         /// <param name="enable"></param>
         public static void ApplyVoiceEnhanceConfiguration(int enable)
         {
-            // Only updates the property and stored value; no native call is made here.
             EnableVoiceEnhance = enable;
+            SetVoiceEnhance(enable);
             Setting.Write(LocalDatabase.Setting.SettingKey.VOICE_ENHANCE_SWITCH_I,
                 EnableVoiceEnhance);
         }

@@ -251,7 +251,7 @@ namespace lansaTor.Controllers
                     var commandArgs = new CommandArgs
                     {
                         command = "SOUND_SWITCH",
-                        data = new { state = XrtcWrapper.XRTCRoomInfos.LocalAudioStarted ? "on" : "off" }
+                        data = new { status = XrtcWrapper.XRTCRoomInfos.LocalAudioStarted ? "on" : "off" }
                     };
                     CommandController.SendCommand(commandArgs);
                 }

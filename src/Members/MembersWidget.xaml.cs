@@ -1037,7 +1037,7 @@ namespace lansaTor.Members
                     else
                     {
                         // Unlocking needs no dialog and sends the command directly.
-                        CommandController.SendCommand(new CommandArgs() { command = "LOCK", data = "off" });
+                        CommandController.SendCommand(new CommandArgs() { command = "LOCK", data = new { status = "off" } });
 
                         // close menu.
                         this.SettingMenu.IsOpen = false;
@@ -1082,12 +1082,12 @@ namespace lansaTor.Members
         /// <param name="e"></param>
         private void RetakeInitiatorBtnClick(object sender, RoutedEventArgs e)
         {
-            // Only the meeting creator can take the host role back. The tuple carries the local
+            // Only the meeting creator can take the host role back. The data carries the local
             // account, the target role and the current initiator.
             if (GlobalMeetingInfo.LocalAccountId == GlobalMeetingInfo.Meeting.Creator)
             {
-                var data = new Tuple<string, RoleEnum, string>(GlobalMeetingInfo.LocalAccountId,
-                    RoleEnum.InferiorMainSpeaker, GlobalMeetingInfo.Meeting.Initiator);
+                var data = new { accountId = GlobalMeetingInfo.LocalAccountId,
+                    role = RoleEnum.InferiorMainSpeaker, initiator = GlobalMeetingInfo.Meeting.Initiator };
                 CommandController.SendCommand(new CommandArgs { command = "SET_ROLE", data = data });
             }
         }

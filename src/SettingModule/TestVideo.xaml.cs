@@ -226,6 +226,11 @@ namespace lansaTor.SettingModule
             GetCameraList();
         }
 
+        private void RefreshCamera_Click(object sender, RoutedEventArgs e)
+        {
+            GetCameraList();
+        }
+
         private void CameraPopClosed(object sender, EventArgs e)
         {
             _lastCameraPopCloseTime = DateTime.Now.Ticks / 10000L;

@@ -45,7 +45,7 @@ namespace lansaTor.TipsModule
             CommandController.SendCommand(new CommandArgs
             {
                 command = "CHANGENAME",
-                data = (_aid,EditName.Text,_initName)
+                data = new { accountId = _aid, name = EditName.Text, originalName = _initName }
             }, true);
         }
 

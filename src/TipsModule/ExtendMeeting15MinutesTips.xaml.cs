@@ -67,9 +67,9 @@ namespace lansaTor.TipsModule
             CommandController.SendCommand(new CommandArgs
             {
                 command = "EXTEND_MEETING_TIME",
-                data = (0)
+                data = new { time = 0 }
             });
-            // Data 0 declines the extension.
+            // Time 0 declines the extension.
             Hide();
         }
 
@@ -79,7 +79,7 @@ namespace lansaTor.TipsModule
             CommandController.SendCommand(new CommandArgs
             {
                 command = "EXTEND_MEETING_TIME",
-                data = (900,1)
+                data = new { time = 900, type = 1 }
             },true);
             
             // 900 seconds is 15 × 60, matching the 15-minute button.
