@@ -54,7 +54,7 @@ namespace lansaTor.TipsModule
                 command = "SET_ROLE",
                 data = new
                 {
-                    aid,
+                    accountId = aid,
                     role = RoleEnumHelper.IsCreator(role) ? 3 : 2
                 }
             }, true);
