@@ -43,10 +43,10 @@ public partial class App : Application
     private bool CrashedLastRun { get; set; }
     public int StartType { get; private set; } = 1;// 1-正常拉起  2-独立模式（无参数）
     /// <summary>
-    /// Opt-in: set by nothing at startup, so logs are only collected and uploaded when a caller
-    /// turns it on.
+    /// Opt-in: read from the config file's IsNeedUploadLog (true/false); a missing key counts as
+    /// false.
     /// </summary>
-    public static bool IsNeedUploadLog { get; set; }
+    public static bool IsNeedUploadLog { get; set; } = bool.Parse(ConfigFileUtil.GetValueByKey("IsNeedUploadLog") ?? "false");
     public string CurrentCaptionRightsServerURL
     {
         get

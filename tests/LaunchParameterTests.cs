@@ -36,6 +36,14 @@ public class LaunchParameterTests
     }
 
     [Fact]
+    public void HttpsLaunchUrlGivesSecureSignallingUrl()
+    {
+        var rpcParam = LaunchJson.Replace("ws://", "https://").ToEntity<RpcParam>();
+
+        Assert.StartsWith("wss://127.0.0.1:8800/ws?X-BIZ-VER=1.9.0004&", RtcUrlParam.GetUrl(RtcUrlParam.loadRtcUrlParam(rpcParam)));
+    }
+
+    [Fact]
     public void NonNumericMeetingIdIsRejected()
     {
         var rpcParam = LaunchJson.Replace("\"123456\"", "\"abc\"").ToEntity<RpcParam>();

@@ -41,8 +41,6 @@ namespace lansaTor.Controllers
 
         public static string GetUrl(RtcUrlParam rtcParams)
         {
-            // The scheme rewrite below only reaches the local url, which is never used; the
-            // returned string starts from the original rtcParams.url.
             var builder = new UriBuilder(rtcParams.url);
             if (builder.Scheme == "https")
             {
@@ -53,7 +51,7 @@ namespace lansaTor.Controllers
                 builder.Scheme = "ws";
             }
             var url = builder.Uri.ToString();
-            StringBuilder stringBuilder = new StringBuilder(rtcParams.url);
+            StringBuilder stringBuilder = new StringBuilder(url);
             // Assumes url already has a query string, since parameters are joined with "&" rather
             // than "?".
             stringBuilder.Append("&");

@@ -135,13 +135,13 @@ namespace lansaTor.Controllers
                     }
                     catch (Exception ex)
                     {
-                        // Errors are logged and the loop continues at once, with no delay before
-                        // the next round.
+                        // Errors are logged and the next round follows after 10 seconds.
                         _log.Error("上传失败: " + ex.Message, ex);
                         if (ex.InnerException != null)
                         {
                             _log.Error("上传失败 InnerException： " + ex.InnerException.Message);
                         }
+                        await Task.Delay(TimeSpan.FromSeconds(10));
                     }
                 }
             });

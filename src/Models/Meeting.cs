@@ -503,10 +503,7 @@ namespace lansaTor.Models
                             var attendeeId = _attendee.accountId;
                             SetAttendeeRole(attendeeId, _attendee.role);
                             SetAttendeeName(attendeeId, _attendee.name);
-                            // Passes the incoming object as its own source, so the entry already
-                            // in Attendees does not receive this state; only role and name reach
-                            // it through the setters above.
-                            _attendee.UpdateFromRtcAttendee(_attendee);
+                            attendee.UpdateFromRtcAttendee(_attendee);
 
                             ProcessFocusVideo(_attendee, false);
                             

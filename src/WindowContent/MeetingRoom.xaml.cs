@@ -553,11 +553,12 @@ namespace lansaTor.WindowContent
             // The layout manager must be created here before any SwitchLayout or layout event
             // handler runs, since they all read _videoLayoutManager.
             _videoLayoutManager = VideoLayoutManager.Initial(mode, GlobalMeetingInfo.Meeting.Attendees);
-            var layout = SwitchLayout(mode);
+            var layout = SwitchLayout(mode, false);
 
             // The handler removes itself after the first load, so the control bar is shown and its
             // timer started once.
             layout.OnLayoutLoaded += Layout_OnLayoutLoaded;
+            layout.Refresh();
         }
 
         private void Layout_OnLayoutLoaded(BaseVideoLayout layout)
@@ -600,7 +601,7 @@ namespace lansaTor.WindowContent
                     data = new
                     {
                         isEnd = "2",
-                        remark = failed
+                        remark = failed.Description
                     }
                 });
             }

@@ -81,11 +81,10 @@ namespace lansaTor.WindowContent
             Dispatcher.InvokeAsync(LeaveWaitingRoom);
         }
         
-        public void OnRemoteLogin()
+        public async void OnRemoteLogin()
         {
             InternalEvents.TriggerMainWindowTopTipChanged("您已在其他设备登录", 1000);
-            // This delay is discarded, not awaited, so the shutdown below follows immediately.
-            _= Task.Delay(TimeSpan.FromMilliseconds(1000));
+            await Task.Delay(TimeSpan.FromMilliseconds(1000));
             CloseRtc("2");
             CloseElectronRtc(ErrorCode.RemoveFromWaitingRoom);
             ((App)Application.Current).Exit();

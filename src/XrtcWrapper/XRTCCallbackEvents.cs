@@ -845,7 +845,7 @@ namespace lansaTor.XrtcWrapper
                         _retryEnterRoomCount++;
                         _mSpeakingUser = ""; /*参会人面板重置说话状态，否则退出后再次进入参会人面板会显示上次退出前的状态。*/
                         OnSpeakingUserChange?.Invoke("");
-                        RtcMessageController.CloseWebsocketClient(false);
+                        RtcMessageController.CloseWebsocketClient(true);
                         MainWindow.Instance().ReConnectMeeting(); // 重新建连
                         // Stop before Start unsubscribes TimerCallback, so the 60-second timeout
                         // is not subscribed twice and fires once.
