@@ -33,6 +33,11 @@ namespace lansaTor.ChatModule
         /// </summary>
         private bool _historyQueried;
 
+        /// <summary>
+        /// 聊天未显示时收到的他人消息数，显示在控制栏聊天按钮的角标上，打开聊天时清零
+        /// </summary>
+        private int _unreadCount;
+
         public static ChatView GetInstance()
         {
             if (_instance == null)
@@ -58,6 +63,11 @@ namespace lansaTor.ChatModule
             MessageEvents.OnBroadCastMessageEvent += OnBroadCastMessage;
             RefreshTargets(null);
             UpdateEmptyHint();
+            // 无论从哪里打开聊天（控制栏、成员菜单私聊等），显示时角标清零
+            IsVisibleChanged += (sender, e) =>
+            {
+                if (IsVisible) MainWindow.Instance().MeetingRoom?.MeetingControlBar.ShowUnreadMessage(_unreadCount = 0);
+            };
         }
 
         /// <summary>
@@ -147,6 +157,10 @@ namespace lansaTor.ChatModule
             if (message == null || string.IsNullOrEmpty(message.msg)) return;
             if (_messages.Any(m => m.rowid == message.rowid)) return;
             _messages.Add(message);
+            if (!IsVisible && message.fromAccountId != GlobalMeetingInfo.LocalAccountId)
+            {
+                MainWindow.Instance().MeetingRoom?.MeetingControlBar.ShowUnreadMessage(++_unreadCount);
+            }
         }
 
         private void UpdateEmptyHint()

@@ -1,4 +1,5 @@
 using System;
+using System.Windows;
 using log4net;
 using lansaTor.Common.Utils;
 using lansaTor.Controllers;
@@ -51,6 +52,12 @@ namespace lansaTor.Handler
             var chatRange = (string) tempEventArgs.data["chatRange"];
             GlobalMeetingInfo.Meeting.ChatRange = int.Parse(chatRange);
             Log.Debug($"success set chat range,chatRange:{GlobalMeetingInfo.Meeting.ChatRange}");
+
+            //根据新的聊天范围设置会中聊天状态
+            Application.Current.Dispatcher.Invoke(() =>
+            {
+                ChatModule.ChatView.GetInstance().InitChatState();
+            });
         }
     }
 }

@@ -90,6 +90,7 @@ namespace lansaTor.Members
             // only be touched from the thread that owns them.
             Dispatcher.InvokeAsync(() =>
             {
+                if (attendee.accountId != GetAccountId()) return;
                 SvgAudioOff.Visibility = attendee.soundForbid ? Visibility.Visible : Visibility.Collapsed;
                 GridAudioOn.Visibility = attendee.soundForbid ? Visibility.Collapsed : Visibility.Visible;
 
@@ -227,7 +228,12 @@ namespace lansaTor.Members
 
         private void RemoteUserVoiceVolumeEvent(string uid, int volume)
         {
-            MicVolume.Volume = volume;
+            // uid is the XRTC user id, which is the account id the room was entered with; the
+            // callback arrives off the UI thread, so the row's account id is read on it.
+            Dispatcher.InvokeAsync(() =>
+            {
+                if (uid == GetAccountId()) MicVolume.Volume = volume;
+            });
         }
 
         // 鼠标移出Item

@@ -56,8 +56,8 @@ namespace lansaTor.SubtitleModule
             if (!string.IsNullOrEmpty(hiText))    // 当 HiText 内容升高不为空是，通过正则表达式，动态寻找默认文本的索引
             {
                 // Clearing Text removes the previous runs so the new ones are not appended after
-                // them.
-                Text = string.Empty;  // 清空显示的文本
+                // them. SetCurrentValue keeps a binding on Text, which a plain set would remove.
+                SetCurrentValue(TextProperty, string.Empty);  // 清空显示的文本
                 var strList = System.Text.RegularExpressions.Regex.Split(DefaultText, System.Text.RegularExpressions.Regex.Escape(hiText), System.Text.RegularExpressions.RegexOptions.IgnoreCase); // 拆分原始文本，使用正则表达式查找 HiText文本对应的索引【无论大小写】
                 for (int i = 0; i < strList.Length; i++)
                 {
@@ -84,7 +84,7 @@ namespace lansaTor.SubtitleModule
             else   // 当高亮内容为空时，文本的内容为原始文本
             {
                 // An empty HiText restores the plain original text and drops the runs.
-                Text = DefaultText;
+                SetCurrentValue(TextProperty, DefaultText);
             }
         }
     }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
@@ -36,6 +37,8 @@ namespace lansaTor.SubtitleModule
             lansaTor.Controllers.SubtitleController.GetInstance().Attach(SubtitleView);
             SubtitleView.ItemsSource = lansaTor.Controllers.SubtitleController.GetInstance().GetSubtitles();
             GoToBottom.Visibility = Visibility.Collapsed;
+            // 单例与程序同生命周期，事件不解除
+            OnPrevOrNextBtnClick += BringSeachResultIntoView;
         }
 
         /// <summary>
@@ -69,7 +72,19 @@ namespace lansaTor.SubtitleModule
 
         private void SubtitleScrollChanged(object sender, ScrollChangedEventArgs e)
         {
-            
+            // Shown while the list is scrolled up from its bottom, hidden at the bottom.
+            GoToBottom.Visibility = e.VerticalOffset + e.ViewportHeight < e.ExtentHeight ? Visibility.Visible : Visibility.Collapsed;
+        }
+
+        /// <summary>
+        /// index is the entry's position in the shown list, as recorded by SeachTextChanged.
+        /// </summary>
+        private void BringSeachResultIntoView(int index, int runIndex)
+        {
+            if (index < SubtitleView.Items.Count)
+            {
+                SubtitleView.ScrollIntoView(SubtitleView.Items[index]);
+            }
         }
 
         private void ScrollViewerPreviewMouseWheel(object sender, MouseWheelEventArgs e)
@@ -86,8 +101,9 @@ namespace lansaTor.SubtitleModule
         public delegate void OnResetLastKeyWordEventHandler(int index, int runIndex);
         public static event OnResetLastKeyWordEventHandler OnResetLastKeyWord;
         /// <summary>
-        /// Results are reset before each entry's SeachText is set, so matches recorded in response
-        /// land in an empty map.
+        /// Results are reset, then each entry's SeachText is set and its matches are recorded under
+        /// its position in the list, found as HighlightTextblock finds them: ignoring case, without
+        /// overlap.
         /// </summary>
         private void SeachTextChanged(object sender, TextChangedEventArgs e)
         {
@@ -107,14 +123,20 @@ namespace lansaTor.SubtitleModule
             List<SubtitleModel> subtitleList = lansaTor.Controllers.SubtitleController.GetInstance().GetSubtitles()
                 .OfType<SubtitleModel>().ToList();
 
-            foreach (var subtitleModel in subtitleList)
+            for (int i = 0; i < subtitleList.Count; i++)
             {
                 // Each changed value queues a ContextIdle notification on the entry.
-                subtitleModel.SeachText = searchStr;
+                subtitleList[i].SeachText = searchStr;
+                if (String.IsNullOrEmpty(searchStr) || String.IsNullOrEmpty(subtitleList[i].SubTitleText)) continue;
+                var matches = Regex.Matches(subtitleList[i].SubTitleText, Regex.Escape(searchStr), RegexOptions.IgnoreCase);
+                if (matches.Count > 0)
+                {
+                    SubtitleSeachResult.GetInstance().InsertSeachResultIndexMap(i, matches.Select(m => m.Index).ToList());
+                }
             }
 
-            // Queued after the entries' notifications at the same priority, so the count includes
-            // whatever their handlers recorded.
+            // Queued after the entries' notifications at the same priority, so the label changes
+            // with their highlights.
             Application.Current.Dispatcher.BeginInvoke((Action)(() =>
             {
                 // CurrentWordIndex is 0-based and the label shows it 1-based: index 2 of 5 matches

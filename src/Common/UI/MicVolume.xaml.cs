@@ -22,6 +22,8 @@ namespace lansaTor.Common.UI
         public MicVolume()
         {
             InitializeComponent();
+            // 所在行重新加载时恢复绘制
+            Loaded += (sender, e) => _disposed = false;
         }
 
         /// <summary>
@@ -61,7 +63,7 @@ namespace lansaTor.Common.UI
         }
 
         /// <summary>
-        /// 释放音量条上的动画，之后的 Volume/Enable 不再生效
+        /// 释放音量条上的动画，之后的 Volume/Enable 不再生效，直到控件重新加载
         /// </summary>
         public void Dispose()
         {
