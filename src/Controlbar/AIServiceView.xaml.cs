@@ -40,7 +40,6 @@ namespace lansaTor.Controlbar
             MessageEvents.OnNtyTranscribeChangedEvent -= MessageEvents_OnNtyTranscribeChangedEvent;
             MessageEvents.OnNtyTranslateChangedEvent -= MessageEvents_OnNtyTranslateChangedEvent;
             MessageEvents.OnHasTransDurationEvent -= MessageEvents_OnHasTransDurationEvent;
-            InternalEvents.OnIsFirstEstablishingConnectionEvent -= InternalEvents_OnIsFirstEstablishingConnectionEvent;
         }
 
         /// <summary>
@@ -54,7 +53,6 @@ namespace lansaTor.Controlbar
             MessageEvents.OnNtyTranscribeChangedEvent += MessageEvents_OnNtyTranscribeChangedEvent;
             MessageEvents.OnNtyTranslateChangedEvent += MessageEvents_OnNtyTranslateChangedEvent;
             MessageEvents.OnHasTransDurationEvent += MessageEvents_OnHasTransDurationEvent;
-            InternalEvents.OnIsFirstEstablishingConnectionEvent += InternalEvents_OnIsFirstEstablishingConnectionEvent;
         }
 
         /// <summary>
@@ -62,7 +60,7 @@ namespace lansaTor.Controlbar
         /// query. Otherwise transcription is switched on only if the flag is 1 and the quota is
         /// above zero.
         /// </summary>
-        private void InternalEvents_OnIsFirstEstablishingConnectionEvent()
+        internal void InternalEvents_OnIsFirstEstablishingConnectionEvent()
         {
             if(GlobalMeetingInfo.RpcParam.jwtToken != null)
             {
@@ -256,6 +254,8 @@ namespace lansaTor.Controlbar
                 TanslateStack.Visibility = System.Windows.Visibility.Collapsed;
                 ChangeLanguageStack.Visibility = System.Windows.Visibility.Visible;
             }
+            TranServiceCheckBox.IsChecked = GlobalMeetingInfo.Meeting.AllowTranscribe;
+            TranslateCheckBox.IsChecked = GlobalMeetingInfo.Meeting.Translate;
 
             // The subtitle box is ticked if subtitles are shown in either place, the floating
             // window or the pin tab panel.

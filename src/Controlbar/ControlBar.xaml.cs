@@ -144,6 +144,9 @@ namespace lansaTor.Controlbar
             InternalEvents.UserRoleChanged += OnUserRoleChanged;
             InternalEvents.ControlCaption += OnCaptionStateChanged;
             InternalEvents.CloseCaptionSetting += OnCloseCaptionSetting;
+            // The AI popup's view takes the first connection (transcription auto-start) for the
+            // whole meeting, not only while its popup is open.
+            InternalEvents.OnIsFirstEstablishingConnectionEvent += AIServiceViewCtr.InternalEvents_OnIsFirstEstablishingConnectionEvent;
             SystemEvents.TimeChanged += SystemTimeChanged;
             MembersWidget.GetInstance();
             InitTimer();

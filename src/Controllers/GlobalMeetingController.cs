@@ -50,7 +50,6 @@ namespace lansaTor.Controllers
             XRTCCallbackEvents.OnSpeakingUserChange += XRTCCallbackEventsOnOnSpeakingUserChange;
 
             InternalEvents.ShareScreenStateChanged += OnShareScreenAvailable;
-            InternalEvents.OnIsFirstEstablishingConnectionEvent += InternalEvents_OnIsFirstEstablishingConnectionEvent;
         }
 
         private void InternalEvents_OnIsFirstEstablishingConnectionEvent()

@@ -1,7 +1,8 @@
 // Stand-in for the meeting signalling server (the "meeting node") and the HTTP API on the same host: a plain
 // stand-in on a loopback port. On connect it sends {"action":"started"} and NOTIFY_MEETING_INFO listing the
 // connected users (from each URL's accountId and name); it answers PING with PONG and QUERY_MEETING_TIME with
-// RSP_QUERY_MEETING_TIME, and the HTTP paths with the fields their callers read. Every other frame is only
+// RSP_QUERY_MEETING_TIME, and the HTTP paths with the fields their callers read. It answers as an unpaid
+// account (no paid services, no transcription quota) unless a test sets otherwise. Every other frame is only
 // recorded; a person or a test sends the server's side with SendToAllAsync.
 using System;
 using System.Linq;
@@ -25,6 +26,15 @@ public sealed class MeetingServer : StandInServer
 
     /// <summary>The token the getToken calls hand out.</summary>
     public string Token { get; set; } = "stand-in-token";
+
+    /// <summary>/user/app/user/service/meeting's enterpriseAllocate; empty (no paid service) unless a test sets it.</summary>
+    public int[] EnterpriseAllocate { get; set; } = Array.Empty<int>();
+
+    /// <summary>/user/app/user/service/meeting's effectiveMeetingRooms; empty unless a test sets it.</summary>
+    public int[] EffectiveMeetingRooms { get; set; } = Array.Empty<int>();
+
+    /// <summary>The transcription quota left (totalQutas); 0 unless a test sets it.</summary>
+    public long TotalQutas { get; set; }
 
     /// <summary>NOTIFY_MEETING_INFO's title.</summary>
     public string Title { get; set; } = "Test meeting";
@@ -109,10 +119,10 @@ public sealed class MeetingServer : StandInServer
         object biz = request.RawUrl.Split('?')[0] switch
         {
             "/L1_mtp/app/getToken" or "/L1_mtp/third-party/getToken" => new { token = Token },
-            "/L1_mtp/app/remain/trans/duration" => new { totalQutas = 3600L },
+            "/L1_mtp/app/remain/trans/duration" => new { totalQutas = TotalQutas },
             "/L1_mtp/app/subtitles/sysConfig" or "/L1_mtp/third-party/subtitles/sysConfig" =>
                 new { subtitlesSysConfig = new { lang = Langs, translateLang = Langs } },
-            "/user/app/user/service/meeting" => new { enterpriseAllocate = new[] { 1 }, effectiveMeetingRooms = new[] { 1 } },
+            "/user/app/user/service/meeting" => new { enterpriseAllocate = EnterpriseAllocate, effectiveMeetingRooms = EffectiveMeetingRooms },
             "/user/sys/getSysConfig" => request.Query["configKey"] switch
             {
                 "FX_QRCODE_SWITCH" => "1",
