@@ -331,7 +331,8 @@ namespace lansaTor.Controllers
         private static TestLauncher _instance;
 
         private static readonly object LockObject = new object();
-        private const string ServerUrl = "https://conf-stage.example";
+        // The config file's testServerUrl (e.g. the meeting-server stand-in) wins over the default server.
+        private static string ServerUrl => ConfigFileUtil.GetValueByKey("testServerUrl") ?? "https://conf-stage.example";
         private const string XBizVer = "1.9.0004";
         private string SessionId { get; set; }
         private long AccountId { get; set; }

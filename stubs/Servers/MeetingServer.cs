@@ -1,10 +1,14 @@
 // Stand-in for the meeting signalling server (the "meeting node") and the HTTP API on the same host: a plain
 // stand-in on a loopback port. On connect it sends {"action":"started"} and NOTIFY_MEETING_INFO listing the
 // connected users (from each URL's accountId and name); it answers PING with PONG and QUERY_MEETING_TIME with
-// RSP_QUERY_MEETING_TIME, and the HTTP paths with the fields their callers read. It answers as an unpaid
-// account (no paid services, no transcription quota) unless a test sets otherwise. Every other frame is only
-// recorded; a person or a test sends the server's side with SendToAllAsync.
+// RSP_QUERY_MEETING_TIME, and the HTTP paths with the fields their callers read: createMeeting holds a new
+// meeting (numbered from 100000001) that joinMeeting then finds, both handing out this stand-in's socket
+// (on the TLS port when one is set). It answers as an unpaid account (no paid services, no transcription
+// quota) unless a test sets otherwise. Every other frame is only recorded; a person or a test sends the
+// server's side with SendToAllAsync.
 using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Linq;
 using System.Net.WebSockets;
 using System.Text.Json.Nodes;
@@ -18,6 +22,11 @@ public sealed class MeetingServer : StandInServer
     private static readonly object[] Langs = { new { key = "cn", value = "中文" }, new { key = "en", value = "English" } };
 
     private string _hostAccountId;
+
+    /// <summary>The meetings createMeeting made, by their number (localPmi).</summary>
+    private readonly ConcurrentDictionary<int, (long MeetingId, string Password)> _meetings = new();
+
+    private int _meetingCount;
 
     /// <param name="port">Loopback port; 0 picks a free one (see Port).</param>
     public MeetingServer(int port = 8800) : base(port)
@@ -116,8 +125,17 @@ public sealed class MeetingServer : StandInServer
 
     protected override (int Status, object Body) AnswerHttp(Request request)
     {
-        object biz = request.RawUrl.Split('?')[0] switch
+        var path = request.RawUrl.Split('?')[0];
+        var posted = ParseFrame(request.Body ?? "");
+        var number = (int?)posted?["meetingId"] ?? 0;
+        if (path == "/L1_mtp/app/joinMeeting" && !_meetings.ContainsKey(number))
         {
+            return (200, new { retcode = "404", desc = "会议不存在" });
+        }
+        object biz = path switch
+        {
+            "/L1_mtp/app/createMeeting" => MeetingBiz(NewMeeting((string)posted?["password"]), "meetingId", "localPmi"),
+            "/L1_mtp/app/joinMeeting" => MeetingBiz(number, "connectMeetingId", "onShowMeetingId"),
             "/L1_mtp/app/getToken" or "/L1_mtp/third-party/getToken" => new { token = Token },
             "/L1_mtp/app/remain/trans/duration" => new { totalQutas = TotalQutas },
             "/L1_mtp/app/subtitles/sysConfig" or "/L1_mtp/third-party/subtitles/sysConfig" =>
@@ -135,4 +153,27 @@ public sealed class MeetingServer : StandInServer
         };
         return biz == null ? base.AnswerHttp(request) : (200, new { retcode = "000000", desc = "success", biz });
     }
+
+    /// <summary>Holds a new meeting with the posted password and returns its number.</summary>
+    private int NewMeeting(string password)
+    {
+        var number = 100000000 + Interlocked.Increment(ref _meetingCount);
+        _meetings[number] = (200000000000L + number, password);
+        return number;
+    }
+
+    /// <summary>createMeeting's and joinMeeting's biz for a held meeting; the two name its id and number differently.</summary>
+    private Dictionary<string, object> MeetingBiz(int number, string idName, string numberName) => new()
+    {
+        [idName] = _meetings[number].MeetingId,
+        [numberName] = number,
+        ["password"] = _meetings[number].Password,
+        ["meeting_node_url"] = $"127.0.0.1:{(TlsPort != 0 ? TlsPort : Port)}/ws",
+        ["token"] = Token,
+        ["sdkRtcUrl"] = "127.0.0.1",
+        ["sdkAppId"] = "1",
+        ["fxRtcInfo"] = new[] { new { key = "host", value = "127.0.0.1" }, new { key = "date", value = "" }, new { key = "authorization", value = "" } },
+        ["joinUrl"] = $"http://127.0.0.1:{Port}/j/{number}",
+        ["fxUrl"] = new[] { "127.0.0.1" }
+    };
 }

@@ -19,9 +19,9 @@ using System.Threading.Tasks;
 namespace lansaTor.Servers;
 
 /// <summary>
-/// One received request: a WebSocket connection (IsWebSocket) or a plain HTTP call.
+/// One received request: a WebSocket connection (IsWebSocket) or a plain HTTP call (with its Body).
 /// </summary>
-public record Request(string Method, string RawUrl, NameValueCollection Query, NameValueCollection Headers, bool IsWebSocket, DateTimeOffset At);
+public record Request(string Method, string RawUrl, NameValueCollection Query, NameValueCollection Headers, bool IsWebSocket, DateTimeOffset At, string Body = null);
 
 public abstract class StandInServer : IDisposable
 {
@@ -49,6 +49,12 @@ public abstract class StandInServer : IDisposable
 
     public int Port { get; }
 
+    /// <summary>
+    /// A second port served with TLS (https, wss) when not 0; set before Start. HttpListener serves it
+    /// once a certificate is bound to the port (Windows: netsh http add sslcert).
+    /// </summary>
+    public int TlsPort { get; set; }
+
     /// <summary>Where received frames and events are written (the console entry sets it); null writes nothing.</summary>
     public Action<string> Output { get; set; }
 
@@ -70,6 +76,10 @@ public abstract class StandInServer : IDisposable
     {
         _listener.Prefixes.Add($"http://127.0.0.1:{Port}/");
         _listener.Prefixes.Add($"http://localhost:{Port}/");
+        if (TlsPort != 0)
+        {
+            _listener.Prefixes.Add($"https://127.0.0.1:{TlsPort}/");
+        }
         _listener.Start();
         Task.Run(AcceptLoop);
     }
@@ -188,7 +198,7 @@ public abstract class StandInServer : IDisposable
         {
             if (!req.IsWebSocketRequest)
             {
-                await req.InputStream.CopyToAsync(Stream.Null);
+                request = request with { Body = await new StreamReader(req.InputStream).ReadToEndAsync() };
                 Record(_requests, request);
                 Write($"{req.HttpMethod} {req.RawUrl}");
                 var (status, body) = AnswerHttp(request);
