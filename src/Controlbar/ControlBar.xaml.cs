@@ -1708,7 +1708,7 @@ namespace lansaTor.Controlbar
                         command = "CLOSE_WAITING_ROOM",
                         data = new
                         {
-                            cleanup = 0
+                            isAllAddmit = 0
                         }
                     }, true);
 

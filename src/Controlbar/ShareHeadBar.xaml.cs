@@ -1523,7 +1523,7 @@ namespace lansaTor.Controlbar
                     CommandController.SendCommand(new CommandArgs
                     {
                         command = "CLOSE_WAITING_ROOM",
-                        data = new { type = 0 },
+                        data = new { isAllAddmit = 0 },
                     }, true);
                 }
             }

@@ -167,8 +167,8 @@ namespace lansaTor.Controllers
                 command = "OVER",
                 data = new
                 {
-                    endReason=endReason,
-                    description = retcode.Description
+                    reason=endReason,
+                    error_info = retcode.Description
                 }
             }, false);
             // OVER is sent to the server before the main window is asked to close with the mapped

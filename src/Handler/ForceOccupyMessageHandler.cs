@@ -51,15 +51,15 @@ namespace lansaTor.Handler
             string reason = args.data["reason"];
             string type = args.data["type"];
             ErrorCode byReason = ErrorCode.AccountLoggedInElsewhere;
-            // Only "create" maps to type 1; any other value, including null, sends 2. The message
+            // Only "create" maps to reason 1; any other value, including null, sends 2. The message
             // text always comes from AccountLoggedInElsewhere.
             CommandController.SendCommand(new CommandArgs
             {
                 command = "OVER",
                 data = new
                 {
-                    type = ((string)type == "create") ? 1 : 2,
-                    msg = byReason.Description
+                    reason = ((string)type == "create") ? 1 : 2,
+                    error_info = byReason.Description
                 }
             }, ignoreError: false);
             // Reconnect is disabled before the notice so the client does not rejoin the room it

@@ -68,7 +68,7 @@ namespace lansaTor.Handler
                         command = "QUERY_WAITING_ROOM",
                         data = new
                         {
-                            status = 3
+                            scene = 3
                         }
                     }, ignoreError: false);
                     InternalEvents.TriggerJoinFromWaitingRoom(attendee.accountId);

@@ -50,7 +50,7 @@ namespace lansaTor.Handler
                 // Leaves the "host ended the meeting" tip visible for three seconds before sending
                 // OVER.
                 await Task.Delay(TimeSpan.FromSeconds(3));
-                CommandController.SendCommand(new CommandArgs { command = "OVER", data = new { cause = "2", msg = ErrorCode.HostEndedMeeting.Description } });
+                CommandController.SendCommand(new CommandArgs { command = "OVER", data = new { reason = "2", error_info = ErrorCode.HostEndedMeeting.Description } });
             }
             // Reached by hosts immediately and by others after the delay; the window close is
             // always the last step.

@@ -183,7 +183,7 @@ namespace lansaTor.Handler
                                 command = "QUERY_WAITING_ROOM",
                                 data = new
                                 {
-                                    role = 2
+                                    scene = 2
                                 }
                             });
                         }

@@ -184,7 +184,7 @@ namespace lansaTor.IData
                     IDataEvent dataEvent = new IDataEvent()
                     {
                         dur = 3000,
-                        id = Guid.NewGuid().ToString(),
+                        id = keyEvent,
                         mid = GlobalMeetingInfo.Meeting.MeetingId.ToString(),
                         sid = GlobalMeetingInfo.RpcParam != null ? GlobalMeetingInfo.RpcParam.sessionId : "",
                         ts = platform.client_ts,

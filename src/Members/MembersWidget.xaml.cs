@@ -1065,7 +1065,7 @@ namespace lansaTor.Members
                         }
                         else
                         {
-                            CommandController.SendCommand(new CommandArgs() { command = "CLOSE_WAITING_ROOM", data = 0 });
+                            CommandController.SendCommand(new CommandArgs() { command = "CLOSE_WAITING_ROOM", data = new { isAllAddmit = 0 } });
                         }
                     }
 

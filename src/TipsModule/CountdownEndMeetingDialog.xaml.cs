@@ -232,7 +232,7 @@ namespace lansaTor.TipsModule
                     CommandController.SendCommand(new CommandArgs
                     {
                         command = "OVER",
-                        data = new { reason = reason, err = errorCode.Description }
+                        data = new { reason = reason, error_info = errorCode.Description }
                     }, false);
                     InternalEvents.TriggerMainWindowClose(errorCode, false);
 
@@ -281,7 +281,7 @@ namespace lansaTor.TipsModule
             CommandController.SendCommand(new CommandArgs
             {
                 command = "OVER",
-                data = new { reason = 1, err = errorCode.Description }
+                data = new { reason = 1, error_info = errorCode.Description }
             }, false);
             InternalEvents.TriggerMainWindowClose(errorCode, false);
             Hide();

@@ -23,7 +23,7 @@ namespace lansaTor.TipsModule {
 
         private void ClickSure(object sender, MouseButtonEventArgs e) {
             // no_join sends the nullable checkbox state as is, so it can be null.
-            Controllers.CommandController.SendCommand(new Controllers.CommandArgs() { command = "KICK", data = new { aid = aid, no_join = NotAllowJoin.IsChecked } });
+            Controllers.CommandController.SendCommand(new Controllers.CommandArgs() { command = "KICK", data = new { accountId = aid, no_join = NotAllowJoin.IsChecked } });
             // Both buttons hand focus back to the main window before closing.
             MainWindow.Instance().ActivateWindow();
             Close();

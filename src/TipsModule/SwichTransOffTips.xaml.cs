@@ -80,7 +80,7 @@ namespace lansaTor.TipsModule
                 command = "SWITCH_TRANSCRIBE",
                 data = new
                 {
-                    action = "off"
+                    act = "off"
                 }
             });
             CommandController.SendCommand(new CommandArgs()
@@ -88,7 +88,7 @@ namespace lansaTor.TipsModule
                 command = "SWITCH_TRANSLATE",
                 data = new
                 {
-                    action = "off"
+                    act = "off"
                 }
             });
         }

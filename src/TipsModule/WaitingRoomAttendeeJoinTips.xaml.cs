@@ -97,7 +97,7 @@ public partial class WaitingRoomAttendeeJoinTips
     }
 
     /// <summary>
-    /// Waiting-room data is always requested (action 3). The timer restarts only for a join.
+    /// Waiting-room data is always requested (scene 3). The timer restarts only for a join.
     /// </summary>
     public void Update(bool isJoin = false)
     {
@@ -106,7 +106,7 @@ public partial class WaitingRoomAttendeeJoinTips
             command = "QUERY_WAITING_ROOM",
             data = new
             {
-                action = 3
+                scene = 3
             }
         });
         if (!isJoin)

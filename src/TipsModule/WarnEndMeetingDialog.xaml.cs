@@ -69,7 +69,7 @@ namespace lansaTor.TipsModule
                     CommandController.SendCommand(new CommandArgs
                     {
                         command = "OVER",
-                        data = new { action = "1", value = reason.Description }
+                        data = new { reason = "1", error_info = reason.Description }
                     },false);
                     
                     // 主界面关闭

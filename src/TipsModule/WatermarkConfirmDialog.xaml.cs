@@ -33,7 +33,7 @@ namespace lansaTor.TipsModule
             var arg = new CommandArgs
             {
                 command = "SWITCH_SCREEN_WATERMARK_STATUS",
-                data = new { action = "start" }
+                data = new { status = "start" }
             };
             // The command is sent before the window closes; Cancel closes without sending
             // anything.

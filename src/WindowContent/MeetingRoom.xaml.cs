@@ -436,7 +436,7 @@ namespace lansaTor.WindowContent
             {
                 Log.Debug("查询等候室人数");
                 var dict = new Dictionary<string, object>();
-                dict.Add("scope", 2);
+                dict.Add("scene", 2);
                 CommandController.SendCommand(new CommandArgs()
                 {
                     command = "QUERY_WAITING_ROOM",
@@ -577,7 +577,7 @@ namespace lansaTor.WindowContent
             ErrorCode failed = null;
             var log = "InternalEvents_OnMainWindowClose========0000";
             Log.Debug(log);
-            // End_Mt sends isEnd "1" to end the meeting for everyone; any other state sends isEnd
+            // End_Mt sends reason "1" to end the meeting for everyone; any other state sends reason
             // "2" to leave only.
             if (e._state == (int)EndMeetingArgs.EndType.End_Mt)
             {
@@ -587,8 +587,8 @@ namespace lansaTor.WindowContent
                     command = "OVER",
                     data = new
                     {
-                        isEnd = "1",
-                        remark = failed.Description
+                        reason = "1",
+                        error_info = failed.Description
                     }
                 });
             }
@@ -600,8 +600,8 @@ namespace lansaTor.WindowContent
                     command = "OVER",
                     data = new
                     {
-                        isEnd = "2",
-                        remark = failed.Description
+                        reason = "2",
+                        error_info = failed.Description
                     }
                 });
             }
