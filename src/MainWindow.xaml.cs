@@ -155,6 +155,7 @@ public partial class MainWindow : Window
         if (MeetingRoom != null)
         {
             MainContent.Content = MeetingRoom;
+            MeetingRoom.MeetingControlBar.CheckCameraState();
             return;
         }
 
@@ -162,6 +163,7 @@ public partial class MainWindow : Window
         MainContent.Content = MeetingRoom;
         MeetingRoom.InitLayout();
         MeetingRoom.MeetingControlBar.GetFeedbackStatus();
+        MeetingRoom.MeetingControlBar.CheckDeviceEnable();
         // 订阅会议时长应答，用于会议限时倒计时
         CountdownEndMeetingDialog.GetInstance();
         MeetingRoom.HeadBar.StartMeetingTiming();

@@ -145,8 +145,14 @@ namespace lansaTor.Controlbar
             InternalEvents.ControlCaption += OnCaptionStateChanged;
             InternalEvents.CloseCaptionSetting += OnCloseCaptionSetting;
             // The AI popup's view takes the first connection (transcription auto-start) for the
-            // whole meeting, not only while its popup is open.
-            InternalEvents.OnIsFirstEstablishingConnectionEvent += AIServiceViewCtr.InternalEvents_OnIsFirstEstablishingConnectionEvent;
+            // whole meeting, not only while its popup is open. A connection made before this bar
+            // was built is run here, off the UI thread.
+            lock (InternalEvents.FirstConnectionLock)
+            {
+                InternalEvents.OnIsFirstEstablishingConnectionEvent += AIServiceViewCtr.InternalEvents_OnIsFirstEstablishingConnectionEvent;
+                if (InternalEvents.IsFirstConnectionEstablished)
+                    Task.Run(AIServiceViewCtr.InternalEvents_OnIsFirstEstablishingConnectionEvent);
+            }
             SystemEvents.TimeChanged += SystemTimeChanged;
             MembersWidget.GetInstance();
             InitTimer();
@@ -1790,6 +1796,7 @@ namespace lansaTor.Controlbar
                                 _waitingRoomCount++;
                                 waitingRoomTipsAid.Add(e.accountId);
                                 UpdateWaitingRoomCount();
+                                WaitingRoomAttendeeJoinTips.GetInstance().Update(true);
                             }
                      }
 

@@ -128,6 +128,12 @@ namespace lansaTor.Controllers
         public static event Action OnIsFirstEstablishingConnectionEvent;
 
         /// <summary>
+        /// 已建立过首次连接；与订阅同在 FirstConnectionLock 下读写，晚于连接建立的订阅者据此补做
+        /// </summary>
+        public static bool IsFirstConnectionEstablished { get; private set; }
+        public static readonly object FirstConnectionLock = new object();
+
+        /// <summary>
         /// 打开本地摄像头的辅助事件
         /// </summary>
         /// <remarks>
@@ -231,7 +237,13 @@ namespace lansaTor.Controllers
         public static void TriggerIsFirstEstablishingConnectionEvent()
         {   
             Log.Debug($"TriggerIsFirstEstablishingConnectionEvent");
-            OnIsFirstEstablishingConnectionEvent?.Invoke();
+            Action handlers;
+            lock (FirstConnectionLock)
+            {
+                IsFirstConnectionEstablished = true;
+                handlers = OnIsFirstEstablishingConnectionEvent;
+            }
+            handlers?.Invoke();
         }
 
 

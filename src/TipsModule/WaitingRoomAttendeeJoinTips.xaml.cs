@@ -137,7 +137,7 @@ public partial class WaitingRoomAttendeeJoinTips
         }
         else
         {
-            PinTabEvent.SetSelectTab(1);
+            PinTabEvent.SetSelectTab(1, secondTab: 1);
         }
         CloseTips();
         // A minimized window is restored first so activation brings it into view.
