@@ -191,7 +191,6 @@ namespace lansaTor.TipsModule {
             };
             timer.Start();
             this.Owner = MainWindow.Instance();
-            Show();
         }
 
 		private void Click_Close(object sender, MouseButtonEventArgs e) {
