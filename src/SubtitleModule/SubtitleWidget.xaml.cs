@@ -211,7 +211,7 @@ namespace lansaTor.SubtitleModule
         private void ClickItem(object sender, MouseButtonEventArgs e)
         {
             _log.Debug($"选中的参会人：{((Border)sender).Tag}");
-            // Tag carries the attendee's AccountId from the template binding.
+            // Tag carries the attendee's accountId from the template binding.
             lansaTor.Controllers.SubtitleController.GetInstance().UpdateFilter(ListViewAttendee, ((Border)sender).Tag.ToString());
         }
 

@@ -2,10 +2,10 @@
 // stand-in on a loopback port. On connect it sends {"action":"started"} and NOTIFY_MEETING_INFO listing the
 // connected users (from each URL's accountId and name); it answers PING with PONG and QUERY_MEETING_TIME with
 // RSP_QUERY_MEETING_TIME, and the HTTP paths with the fields their callers read: createMeeting holds a new
-// meeting (numbered from 100000001) that joinMeeting then finds, both handing out this stand-in's socket
-// (on the TLS port when one is set). It answers as an unpaid account (no paid services, no transcription
-// quota) unless a test sets otherwise. Every other frame is only recorded; a person or a test sends the
-// server's side with SendToAllAsync.
+// meeting (numbered from 100000001) that joinMeeting then finds (only with its password, if it has one),
+// both handing out this stand-in's socket (on the TLS port when one is set). It answers as an unpaid account
+// (no paid services, no transcription quota) unless a test sets otherwise. Every other frame is only recorded; a
+// person or a test sends the server's side with SendToAllAsync.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -131,6 +131,10 @@ public sealed class MeetingServer : StandInServer
         if (path == "/L1_mtp/app/joinMeeting" && !_meetings.ContainsKey(number))
         {
             return (200, new { retcode = "404", desc = "会议不存在" });
+        }
+        if (path == "/L1_mtp/app/joinMeeting" && !string.IsNullOrEmpty(_meetings[number].Password) && (string)posted?["password"] != _meetings[number].Password)
+        {
+            return (200, new { retcode = "403", desc = "会议密码错误" });
         }
         object biz = path switch
         {
