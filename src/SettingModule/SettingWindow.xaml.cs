@@ -174,6 +174,8 @@ namespace lansaTor.SettingModule
             _contentVideo = null;
             _contentAudio = null;
             _contentGeneral = null;
+            // Handled keeps the press from reaching the title's DragTitle on a closed window.
+            e.Handled = true;
             this.Close();
         }
     }

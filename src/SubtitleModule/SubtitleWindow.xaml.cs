@@ -58,6 +58,8 @@ namespace lansaTor.SubtitleModule
             // Merging only hides the window, so the same instance is reused the next time the
             // captions float.
             SubtitleWindow.GetInstance().Hide();
+            // Handled keeps the press from reaching the title's DragTitle on a hidden window.
+            e.Handled = true;
         }
 
         private void Btn_Max(object sender, MouseButtonEventArgs e)
@@ -77,6 +79,8 @@ namespace lansaTor.SubtitleModule
             // Closing detaches the widget and hides the window without destroying it.
             RemoveSubtitleWidget();
             SubtitleWindow.GetInstance().Hide();
+            // Handled keeps the press from reaching the title's DragTitle on a hidden window.
+            e.Handled = true;
         }
 
         private void DragTitle(object sender, MouseButtonEventArgs e)
