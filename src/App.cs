@@ -111,13 +111,13 @@ public partial class App : Application
     protected override void OnStartup(StartupEventArgs e)
     {
         base.OnStartup(e);
-        // The startup cache below adds the Unix epoch as ticks/10000. This puts the launcher's
-        // Unix-millisecond value on the same milliseconds-since-year-one scale as
+        // The startup cache below converts the launcher's Unix-millisecond value to local time as
+        // ticks/10000. This puts it on the same milliseconds-since-year-one scale as
         // DateTime.Now.Ticks/10000. A missing value stores just the epoch.
         RpcParam = ParseRpcParam(e.Args);
         
         // 记录应用启动时间（拉起参数中的时间）
-        ObjCache<string, long>.SetCache("app_start_up" ,(RpcParam?.startup ?? 0L) + new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).Ticks/10000);
+        ObjCache<string, long>.SetCache("app_start_up" ,DateTimeOffset.FromUnixTimeMilliseconds(RpcParam?.startup ?? 0L).LocalDateTime.Ticks/10000);
         // 记录启动c#程序的初始时间
         ObjCache<string, long>.SetCache("app_load_start" ,DateTime.Now.Ticks/10000);
         
