@@ -320,7 +320,6 @@ namespace lansaTor.Controlbar
             {
                 bool result = eventArgs.data.result;
                 Log.Info(result);
-                GlobalMeetingInfo.Meeting.WaitingRoom = false;
 
                 this.Dispatcher.InvokeAsync(() =>
                 {
