@@ -209,6 +209,7 @@ namespace lansaTor.Controlbar
             XRTCCallbackEvents.OnLocalVideoMuted -= LocalCameraMute;
             XRTCCallbackEvents.OnLocalNetworkQuality -= OnLocalNetworkQualityChange;
             XRTCCallbackEvents.OnDeviceUpdate -= UpdateDeviceCount;
+            XRTCCallbackEvents.OnDeviceChange -= OnDeviceChange;
             XRTCCallbackEvents.OnScreenCapturePaused -= ScreenCapturePaused;
             XRTCCallbackEvents.OnScreenCaptureResumed -= ScreenCaptureResumed;
             XRTCCallbackEvents.OnScreenCaptureStoped -= ScreenCaptureStoped;
@@ -418,15 +419,18 @@ namespace lansaTor.Controlbar
             Log.Debug($"检查麦克风：{count}");
             // Zero or fewer mics hides the on and off icons and leaves only the disabled one
             // visible.
-            if (count <= 0)
+            Dispatcher.InvokeAsync(() =>
             {
-                SetAllAudioVolumesHide();
-                GridAudioDisable.Visibility = Visibility.Visible;
-            }
-            else
-            {
-                LocalAudioMute(!LocalStateManagement.GetInstance().IsMicOpen);
-            }
+                if (count <= 0)
+                {
+                    SetAllAudioVolumesHide();
+                    GridAudioDisable.Visibility = Visibility.Visible;
+                }
+                else
+                {
+                    LocalAudioMute(!LocalStateManagement.GetInstance().IsMicOpen);
+                }
+            });
         }
 
         /// <summary>
