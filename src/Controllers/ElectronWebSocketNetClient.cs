@@ -13,8 +13,9 @@ using WebSocketState = WebSocket4Net.WebSocketState;
 namespace lansaTor.Controllers;
 
 /// <summary>
-/// Client for the websocket link to the companion app. A failed connect or any close schedules
-/// another attempt, up to MaxReconnectAttempts in a row. A successful open resets the count.
+/// Client for the websocket link to the companion app. A failed connect or any close not requested
+/// through Disconnect or Dispose schedules another attempt, up to MaxReconnectAttempts in a row.
+/// A successful open resets the count.
 /// </summary>
 public class ElectronWebSocketNetClient : IElectronWebSocket, IDisposable
 {
@@ -25,6 +26,7 @@ public class ElectronWebSocketNetClient : IElectronWebSocket, IDisposable
     /// </summary>
     private static int _reconnectAttempts = 0;
     private WebSocket4Net.WebSocket _webSocket;
+    private volatile bool _closeRequested;
 
     private readonly string _url;
     private const int MaxReconnectAttempts = 24;
@@ -46,6 +48,7 @@ public class ElectronWebSocketNetClient : IElectronWebSocket, IDisposable
     /// </summary>
     public async Task ConnectWebSocket()
     {
+        _closeRequested = false;
         try
         {
             _webSocket = new WebSocket4Net.WebSocket(
@@ -127,6 +130,10 @@ public class ElectronWebSocketNetClient : IElectronWebSocket, IDisposable
     private async void WebSocketOnClosed(object sender, EventArgs e)
     {
         Log.Warn("Electron The websocket connection has been disconnected, error:" +e.ToJson() );
+        if (_closeRequested)
+        {
+            return;
+        }
 
         Task.Run(Reconnect).LogExceptions();
     }
@@ -221,6 +228,7 @@ public class ElectronWebSocketNetClient : IElectronWebSocket, IDisposable
 
     public void Disconnect()
     {
+        _closeRequested = true;
         _webSocket?.CloseAsync();
         Log.Info("Electron WebSocket disconnected");
     }
@@ -230,6 +238,7 @@ public class ElectronWebSocketNetClient : IElectronWebSocket, IDisposable
     /// </summary>
     public void Dispose()
     {
+        _closeRequested = true;
         if (_webSocket != null && _webSocket.State!=WebSocketState.Closed)
         {
             _webSocket.Close();
