@@ -292,8 +292,8 @@ namespace lansaTor.Controllers
         }
 
         /// <summary>
-        /// A null endRowId means up to the highest rowid stored. Max throws on an empty list in
-        /// that case. Messages with an empty msg are never returned.
+        /// A null endRowId means up to the highest rowid stored. An empty list gives an empty
+        /// result in that case. Messages with an empty msg are never returned.
         /// </summary>
         public static List<ChatMessage> GetChatMessages(int startRowId, int? endRowId)
         {
@@ -301,6 +301,10 @@ namespace lansaTor.Controllers
             {
                 if (!endRowId.HasValue)
                 {
+                    if (ChatMessages.Count == 0)
+                    {
+                        return new List<ChatMessage>();
+                    }
                     var maxRowId = ChatMessages.Max(c => c.rowid);
                     endRowId = maxRowId;
                 }
@@ -470,11 +474,14 @@ namespace lansaTor.Controllers
 
                 col.EnsureIndex(x => x.Name, true);
 
-                col.Insert(host);
+                if (!col.Exists(x => x.Name == "John Doe" || x.Name == "Joana Doe"))
+                {
+                    col.Insert(host);
 
-                host.Name = "Joana Doe";
+                    host.Name = "Joana Doe";
 
-                col.Update(host);
+                    col.Update(host);
+                }
 
                 var results = col.Find(x => x.Age > 20);
             }
@@ -496,11 +503,14 @@ namespace lansaTor.Controllers
 
                 col.EnsureIndex(x => x.Name, true);
 
-                col.Insert(host);
+                if (!col.Exists(x => x.Name == "John Doe" || x.Name == "Joana Doe"))
+                {
+                    col.Insert(host);
 
-                host.Name = "Joana Doe";
+                    host.Name = "Joana Doe";
 
-                col.Update(host);
+                    col.Update(host);
+                }
 
                 var results = col.Find(x => x.Age > 20);
             }
