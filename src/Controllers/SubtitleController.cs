@@ -97,7 +97,9 @@ namespace lansaTor.Controllers
             }
 
             // 查找该account的最后一条未结束的字幕
+            subtitleLock.EnterReadLock();
             SubtitleModel? SubtitleModel = transResultMessages.Where(item => item.AccountId == accountId && item.FinalFlag == false).FirstOrDefault();
+            subtitleLock.ExitReadLock();
             // 不再分段,无论有没有都追加
             if (segStatus == 0)
             {
@@ -123,6 +125,7 @@ namespace lansaTor.Controllers
                     AppendTransText(ref SubtitleModel, transResult);
                     string timeString = getCurrentChinaFormatTimeString();
                     SubtitleModel.DateString = timeString;
+                    subtitleLock.EnterWriteLock();
                     transResultMessages.Add(SubtitleModel);
 
                     // New entries go into the filtered list right away when their speaker is
@@ -132,6 +135,7 @@ namespace lansaTor.Controllers
                     {
                         filterSubtitles.Add(SubtitleModel);
                     }
+                    subtitleLock.ExitWriteLock();
 
                     //更新UI
                     Application.Current.Dispatcher.Invoke(() =>
@@ -159,7 +163,9 @@ namespace lansaTor.Controllers
                     if (SubtitleModel.SubTitleText == null || SubtitleModel.SubTitleText == "")
                     {
                         _log.Debug($"解析转写：删除空段");
+                        subtitleLock.EnterWriteLock();
                         transResultMessages.Remove(SubtitleModel);
+                        subtitleLock.ExitWriteLock();
 
                         //更新UI
                         Application.Current.Dispatcher.Invoke(() =>
@@ -182,12 +188,14 @@ namespace lansaTor.Controllers
                 AppendTransText(ref SubtitleModel, transResult);
                 string timeString = getCurrentChinaFormatTimeString();
                 SubtitleModel.DateString = timeString;
+                subtitleLock.EnterWriteLock();
                 transResultMessages.Add(SubtitleModel);
 
                 if (targetAds.Count > 0 && targetAds.Contains(accountId))
                 {
                     filterSubtitles.Add(SubtitleModel);
                 }
+                subtitleLock.ExitWriteLock();
 
                 //更新UI
                 _log.Debug($"解析转写：分段11");
@@ -320,7 +328,7 @@ namespace lansaTor.Controllers
         //过滤出来的字幕列表范围更大，所以循环检索就好了
         internal void Filter()
         {
-            attendeesLock.EnterReadLock();
+            subtitleLock.EnterWriteLock();
 
             subtitleView.ItemsSource = null;
             if (targetAds.Count() == 0)
@@ -341,7 +349,7 @@ namespace lansaTor.Controllers
                 subtitleView.ItemsSource = filterSubtitles;
             }
 
-            attendeesLock.ExitReadLock();
+            subtitleLock.ExitWriteLock();
         }
 
         internal void ClearFilter()
