@@ -161,7 +161,7 @@ namespace lansaTor.Controllers
 
             var createResponse = result.ToEntity<ApiResponse>();
             _log.Info("JoinMeeting result:" + createResponse?.retcode);
-            if (createResponse.retcode == "000000")
+            if (createResponse?.retcode == "000000")
             {
                 rtcUrl.url = "wss://" + (string)createResponse.biz["meeting_node_url"] + "?X-BIZ-VER=" + xBizVer;
                 rtcUrl.meetingId = (long)createResponse.biz["meetingId"];
@@ -210,7 +210,7 @@ namespace lansaTor.Controllers
             }
             else
             {
-                var errorMsg = createResponse.desc;
+                var errorMsg = createResponse?.desc;
                 _log.Error("Failed to JoinMeeting，errorMsg:" + errorMsg);
                 if (errorMsg != null)
                 {
@@ -289,7 +289,7 @@ namespace lansaTor.Controllers
             string result = HttpHelper.HttpPost(createApi, param.ToJson(), "application/json", 30, headers);
             var createResponse = result.ToEntity<ApiResponse>();
             _log.Info("JoinMeeting result:" + createResponse?.retcode);
-            if (createResponse.retcode == "000000")
+            if (createResponse?.retcode == "000000")
             {
                 rtcUrl.url = "wss://" + (string)createResponse.biz["meeting_node_url"] + "?X-BIZ-VER=" + xBizVer;
                 // The create flow reads meetingId and localPmi. The join reply uses different key
@@ -331,7 +331,7 @@ namespace lansaTor.Controllers
             }
             else
             {
-                var errorMsg = createResponse.desc;
+                var errorMsg = createResponse?.desc;
                 _log.Error("Failed to JoinMeeting，errorMsg:" + errorMsg);
                 if (errorMsg != null)
                 {
