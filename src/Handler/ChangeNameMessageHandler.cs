@@ -41,9 +41,9 @@ namespace lansaTor.Handler
             if ("1".Equals(examine))
             {
                 Log.Info("Failed ugc review,accountId:" + accountId + ",name:" + name);
-                // The name from the message is still written to the attendee list before the
+                // The original name is written back to the attendee list before the
                 // content-review notice is shown.
-                GlobalMeetingInfo.Meeting.SetAttendeeNameSync(accountId, name);
+                GlobalMeetingInfo.Meeting.SetAttendeeNameSync(accountId, originalName);
                 InternalEvents.TriggerMainWindowTopTipChanged("您输入的内容包含敏感成分，请重新输入", 3, 0);
                 return;
 
