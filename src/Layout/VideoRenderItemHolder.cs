@@ -73,6 +73,7 @@ public class VideoRenderItemHolder
         // after Loaded, e.g. loaded at t=1000 first fires on a tick near t=1600.
         _timer.Interval = TimeSpan.FromMilliseconds(100);
         _timer.Tick += TimerOnTick;
+        _timer.Start();
     }
 
     private void TimerOnTick(object sender, EventArgs e)
