@@ -34,18 +34,18 @@ namespace lansaTor.Members
         }
         private int SortRet(MembersModel memberX, MembersModel memberY)
         {
-            // Each rule tests X first, so when both members match a rule, X is ordered first.
-            if (memberX.AccountId == local) return -1;
-            if (memberY.AccountId == local) return 1;
+            // When both members match a rule, the following rules decide their order.
+            if (memberX.AccountId == local && memberY.AccountId != local) return -1;
+            if (memberY.AccountId == local && memberX.AccountId != local) return 1;
 
-            if (RoleEnumHelper.IsHost(memberX.Role)) return -1;
-            if (RoleEnumHelper.IsHost(memberY.Role)) return 1;
+            if (RoleEnumHelper.IsHost(memberX.Role) && !RoleEnumHelper.IsHost(memberY.Role)) return -1;
+            if (RoleEnumHelper.IsHost(memberY.Role) && !RoleEnumHelper.IsHost(memberX.Role)) return 1;
 
-            if (memberX.IsShare == 1) return -1;
-            if (memberY.IsShare == 1) return 1;
+            if (memberX.IsShare == 1 && memberY.IsShare != 1) return -1;
+            if (memberY.IsShare == 1 && memberX.IsShare != 1) return 1;
 
-            if (memberX.IsFocusVideo == 1) return -1;
-            if (memberY.IsFocusVideo == 1) return 1;
+            if (memberX.IsFocusVideo == 1 && memberY.IsFocusVideo != 1) return -1;
+            if (memberY.IsFocusVideo == 1 && memberX.IsFocusVideo != 1) return 1;
 
             // LianXi hosts go ahead of everyone else. Two LianXi hosts fall back to media state.
             if (RoleEnumHelper.IsLianXiHost(memberX.Role) || RoleEnumHelper.IsLianXiHost(memberY.Role))
