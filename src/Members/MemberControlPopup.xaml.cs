@@ -67,6 +67,8 @@ namespace lansaTor.Members
                 // 自己
                 this.MicState.Text = XRTCRoomInfos.LocalAudioMuted ? "开启麦克风" : "关闭麦克风";
                 CameraState.Text = XRTCRoomInfos.LocalVideoMuted ? "开启摄像头" : "关闭摄像头";
+                MicBorder.Visibility = Visibility.Visible;
+                CameraBorder.Visibility = Visibility.Visible;
                 ChatBorder.Visibility = Visibility.Collapsed;
                 RemoveBorder.Visibility = Visibility.Collapsed;
                 SetCoHostBorder.Visibility = Visibility.Collapsed;
