@@ -205,7 +205,7 @@ namespace lansaTor.Members
             {
                 // A positive stamp is reported relative to the meeting start, so a stamp of 5000
                 // with StartUpTime 1000 reads as 4000.
-                return _modifyTime > 0 ? _modifyTime - GlobalMeetingInfo.Meeting.StartUpTime : GlobalMeetingInfo.Meeting.StartUpTime;
+                return _modifyTime > 0 ? _modifyTime - GlobalMeetingInfo.Meeting.StartUpTime : 0;
             }
             set
             {
