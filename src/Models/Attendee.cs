@@ -85,9 +85,8 @@ namespace lansaTor.Models
             get {
                 return RoleEnumHelper.GetRoleStr(role);
             }
-            // The setter writes to the header colour field, not the role, so assigning roleStr
-            // changes HeaderColor; the role shown always comes from role.
-            set { _headColor = value; }
+            // The setter ignores the assigned value; the role shown always comes from role.
+            set { }
         }
 
         /// <summary>
