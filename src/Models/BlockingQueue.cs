@@ -41,7 +41,7 @@ namespace lansaTor.Models
                 // A loop, not a single Dequeue. With maxSize 3 and 3 items, one old item goes
                 // before the new one is added. With maxSize 0 or below, the queue is emptied first
                 // and the item is still added.
-                while (queue.Count >= maxSize)
+                while (queue.Count > 0 && queue.Count >= maxSize)
                 {
                     queue.Dequeue(); // 队列满时，弹出最前面的值
                 }
