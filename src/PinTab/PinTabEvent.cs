@@ -250,7 +250,7 @@ namespace lansaTor.PinTab
                 // formula below.
                 if (leftValue + width2 > screen.Bounds.Width/ scale)
                 {
-                    MainWindow.instance.Left = screen.Bounds.Left / scale + (screen.Bounds.Width - width2) * 0.5;
+                    MainWindow.instance.Left = screen.Bounds.Left / scale + (screen.Bounds.Width / scale - width2) * 0.5;
                 }
 
                 MainWindow.Instance().MeetingRoom.PinTab.Visibility = Visibility.Visible;
