@@ -38,15 +38,16 @@ namespace lansaTor.ScreenShare
 
             // The work area excludes the taskbar.
             var monitorRight =  monInfo.WorkArea.Right;
-            var width = Width;
-            var height = Height;
+            var toDevice = PresentationSource.FromVisual(this).CompositionTarget.TransformToDevice;
+            var width = Width * toDevice.M11;
+            var height = Height * toDevice.M22;
 
             base.Top = 0;
             base.Left = monitorRight - width - 10;
 
             // Runs after the WPF Left/Top assignment, so this position wins, without the 10-unit
-            // gap. Its coordinates are pixels while Width/Height are device-independent units, so
-            // they agree only at 100% scaling. Example: right edge 1920, width 160 gives x = 1760.
+            // gap. Its coordinates are pixels, so Width/Height are first scaled from device-independent
+            // units to pixels. Example: right edge 1920, width 160 gives x = 1760.
             SetWindowPos(_hwnd,IntPtr.Zero,(int)(monitorRight-width),0, (int)width ,(int)height, 0);
         }
 
