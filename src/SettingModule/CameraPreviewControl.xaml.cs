@@ -7,6 +7,7 @@ namespace lansaTor.SettingModule
     {
         public CameraPreviewControl()
         {
+            InitializeComponent();
         }
     }
 }
