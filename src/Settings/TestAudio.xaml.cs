@@ -119,10 +119,10 @@ namespace lansaTor.Settings
             else
             {
                 // This is the inverse of the drag mapping. A saved 75 gives 75 / 150 = 0.5, and on
-                // a 312 wide panel the bar starts at 156 wide. The MaxWidth set above still caps
-                // the column.
+                // a 312 wide panel with a 12 wide splitter the bar starts at 150 wide. The MaxWidth
+                // set above still caps the column.
                 var defaultWidth = micCurrentValue / 150.0 ;
-                MicPanel.ColumnDefinitions[0].Width = new GridLength(defaultWidth * MicPanel.ActualWidth);
+                MicPanel.ColumnDefinitions[0].Width = new GridLength(defaultWidth * (MicPanel.ActualWidth - MicGridSplitter.ActualWidth));
             }
             
             var speakerCurrentValueStr = ConfigFileUtil.GetValueByKey("speakerVolume");
@@ -139,7 +139,7 @@ namespace lansaTor.Settings
             else
             {
                 var defaultWidthForSpeaker = speakerCurrentValue / 150.0 ;
-                SpeakerPanel.ColumnDefinitions[0].Width = new GridLength(defaultWidthForSpeaker * SpeakerPanel.ActualWidth);
+                SpeakerPanel.ColumnDefinitions[0].Width = new GridLength(defaultWidthForSpeaker * (SpeakerPanel.ActualWidth - SpeakerGridSplitter.ActualWidth));
             }
             Log.Debug($"ContentLoaded micVolume:{micCurrentValue},speakerVolume:{speakerCurrentValue}");
             
