@@ -291,7 +291,9 @@ namespace lansaTor.SubtitleModule
                 {
                     // A temporary result replaces the previous temporary tail. With "hello wor"
                     // and a last tail of 3, the result "world" gives "hello world".
-                    var newText = text.Substring(0, text.Length - _lastOriLastTempCount);
+                    var newText = text.Length - _lastOriLastTempCount > 0
+                        ? text.Substring(0, text.Length - _lastOriLastTempCount)
+                        : "";
                     OriginalContent.Text = newText + transResultMessage.body.trans_result.original;
                 }
                 else
@@ -309,7 +311,9 @@ namespace lansaTor.SubtitleModule
                 var text = OriginalContent.Text;
                 if (!string.IsNullOrEmpty(text) && _lastOriLastTempCount > 0)
                 {
-                    var newText = text.Substring(0, text.Length - _lastOriLastTempCount);
+                    var newText = text.Length - _lastOriLastTempCount > 0
+                        ? text.Substring(0, text.Length - _lastOriLastTempCount)
+                        : "";
                     OriginalContent.Text = newText + transResultMessage.body.trans_result.original;
                 }
                 else
@@ -375,6 +379,7 @@ namespace lansaTor.SubtitleModule
                             {
                                 regString.RemoveAt(0);
                             }
+                            _tempTranslate.Clear();
                             _tempTranslate.AddRange(regString);
                             UpdateTranslateTimer();
                         }
@@ -399,6 +404,7 @@ namespace lansaTor.SubtitleModule
                 }
                 else if(_tempString.Count == 0)
                 {
+                    _tempTranslate.Clear();
                     _tempTranslate.AddRange(regString);
                     UpdateTranslateTimer();
                 }
@@ -431,7 +437,9 @@ namespace lansaTor.SubtitleModule
                             {
                                 sb1.Append(regString[i]);
                             }
-                            var newText = text.Substring(0, text.Length - sb.ToString().Length);
+                            var newText = text.Length - sb.ToString().Length > 0
+                                ? text.Substring(0, text.Length - sb.ToString().Length)
+                                : "";
                             TranslateContent.Text = newText + sb1;
                             for (int i = 0; i < _tempString.Count; i++)
                             {
