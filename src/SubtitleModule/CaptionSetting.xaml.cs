@@ -69,11 +69,12 @@ namespace lansaTor.SubtitleModule
         }
 
         /// <summary>
-        /// Decides whether the host-only switch and its hint are shown. Only a nonzero fromType is
-        /// stored; calling with 0 leaves the earlier value in _fromType.
+        /// Decides whether the host-only switch and its hint are shown. Every fromType is stored in
+        /// _fromType, so a later 0 replaces an earlier nonzero value.
         /// </summary>
         public void UpdateBorderAllowVisibility(int fromType)
         {
+            _fromType = fromType;
             if (fromType == 0)
             {
                 Log.Debug("[CaptionSettingPrevilege Debug]access caption setting via control bar");
@@ -87,7 +88,6 @@ namespace lansaTor.SubtitleModule
             {
                 Log.Debug("[CaptionSettingPrevilege Debug]access caption setting via other place such as caption window");
                 //来自任意参会者
-                _fromType = fromType;
                 BorderAllow.Visibility = Visibility.Collapsed;
                 BorderAboveAllowAttendeeOpen.Visibility = Visibility.Collapsed;
             }
