@@ -41,8 +41,9 @@ namespace lansaTor.TipsModule
         {
             Log.Info("点击了离开会议弹框");
             _clickExitCallback?.Invoke();
-            // Close ends this window. The cached instance is not reset here.
+            // Close ends this window, so the cached instance is reset.
             Close();
+            instance = null;
         }
 
         private void ClickRetry(object sender, MouseButtonEventArgs e)
