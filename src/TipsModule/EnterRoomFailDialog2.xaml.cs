@@ -49,6 +49,7 @@ namespace lansaTor.TipsModule
             Log.Info("点击了离开会议弹框");
            _clickExitCallback();
            Close();
+           instance = null;
         }
 
 
