@@ -99,6 +99,7 @@ namespace lansaTor.TipsModule
 
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
+            e.Cancel = true;
             Hide();
         }
 
