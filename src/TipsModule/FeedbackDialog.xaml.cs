@@ -76,7 +76,7 @@ namespace lansaTor.TipsModule
         {
             PreBtn.Visibility = Visibility.Visible;
             NxtBtn.Visibility = Visibility.Visible;
-            if (Images.FirstOrDefault().ImgIndex <= 0)
+            if (Images.Count == 0 || Images.FirstOrDefault().ImgIndex <= 0)
             {
                 PreBtn.Visibility = Visibility.Hidden;
             }
@@ -96,7 +96,7 @@ namespace lansaTor.TipsModule
             PreBtn.Visibility = Visibility.Visible;
             NxtBtn.Visibility = Visibility.Visible;
             // Tested before the rotation.
-            if (Images.LastOrDefault().ImgIndex >= Images.Count - 1)
+            if (Images.Count == 0 || Images.LastOrDefault().ImgIndex >= Images.Count - 1)
             {
                 NxtBtn.Visibility = Visibility.Hidden;
             }
@@ -109,7 +109,7 @@ namespace lansaTor.TipsModule
             }
             // Tested after the rotation. For example, [placeholder, A(0), B(1)] becomes [A, B,
             // placeholder]; the last index is then -1, so Next is hidden.
-            if (Images.LastOrDefault().ImgIndex <= 0)
+            if (Images.Count == 0 || Images.LastOrDefault().ImgIndex <= 0)
             {
                 NxtBtn.Visibility = Visibility.Hidden;
             }
