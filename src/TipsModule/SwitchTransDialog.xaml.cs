@@ -132,6 +132,7 @@ namespace lansaTor.TipsModule
 
         private void Window_Closing(object sender, CancelEventArgs e)
         {
+            e.Cancel = true;
             Hide();
         }
         private void Btn_Close(object sender, MouseButtonEventArgs e)
