@@ -39,8 +39,8 @@ namespace lansaTor.Utils
         private readonly MemoryCache _cache;
         private AvatarCache()
         {
-            // With a SizeLimit set, MemoryCache requires a size on each entry; Set in Get passes
-            // none, so it has to be given one there.
+            // With a SizeLimit set, MemoryCache requires a size on each entry; Set in Get gives each
+            // entry a size of 1.
             _cache = new MemoryCache(new MemoryCacheOptions { SizeLimit = 2000 });
             // Taken from the main window once, so the DPI scale follows that window's presentation
             // source.
@@ -58,7 +58,7 @@ namespace lansaTor.Utils
             {
                 Log.Debug($"缓存未命中，重新绘图{firstName}");
                 cache = CreateBitmap(firstName, typeface, fontSize, foreColor, backgroundColor, radius);
-                _cache.Set(key, cache);
+                _cache.Set(key, cache, new MemoryCacheEntryOptions { Size = 1 });
             }
             return cache;
         }
@@ -81,10 +81,10 @@ namespace lansaTor.Utils
                     new SolidColorBrush(foreColor),
                     96 * scale//同样不可为空  
                     );
-            // The bitmap is radius by radius in device units while the circle is centered at
-            // (radius, radius), so only the top-left quarter of the circle is captured.
+            // The bitmap is a diameter wide and high in device units, and the circle is centered
+            // at (radius, radius), so the whole circle is captured.
             RenderTargetBitmap rtb =
-               new RenderTargetBitmap((int)(radius * scale), (int)(radius * scale), 96d * scale, 96d * scale, PixelFormats.Pbgra32);
+               new RenderTargetBitmap((int)(radius * 2 * scale), (int)(radius * 2 * scale), 96d * scale, 96d * scale, PixelFormats.Pbgra32);
             DrawingVisual dv = new DrawingVisual();
             using (DrawingContext dc = dv.RenderOpen())
             {
@@ -127,10 +127,13 @@ namespace lansaTor.Utils
                 BitmapEncoder encoder = new PngBitmapEncoder();
                 encoder.Frames.Add(BitmapFrame.Create(mBitmapSource));
                 encoder.Save(stream);
-                // The PNG round-trip produces a GDI+ bitmap from the WPF one; the stream is
-                // disposed right after construction.
-                var bitmap = new System.Drawing.Bitmap(stream);
-                return bitmap;
+                // The PNG round-trip produces a GDI+ bitmap from the WPF one; it is copied so the
+                // result does not depend on the stream, which is disposed afterwards.
+                using (var decoded = new System.Drawing.Bitmap(stream))
+                {
+                    var bitmap = new System.Drawing.Bitmap(decoded);
+                    return bitmap;
+                }
             }
         }
         static string CalculateMd5Hash(string input)
