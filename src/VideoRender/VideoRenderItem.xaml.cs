@@ -109,7 +109,7 @@ public partial class VideoRenderItem
     {
         // This callback is shared by every remote tile, so each tile only reacts to its own
         // attendee's uid.
-        if (uid == Attendee.accountId)
+        if (Attendee != null && uid == Attendee.accountId)
         {
             if (_targetVolumeLevel != volume)
             {
