@@ -245,14 +245,15 @@ public class VideoRenderWPF : Image, IDisposable
             try
             {
                 // Reallocated only when the frame size changes.
-                if (_videoData.Data == null || _videoData.Data.Length != length)
-                    _videoData.Data = new byte[length];
+                var buffer = _videoData.Data;
+                if (buffer == null || buffer.Length != length)
+                    _videoData.Data = buffer = new byte[length];
 
                 // _videoData is a struct field, so these writes change it in place. Making it a
                 // property would change a copy.
                 _videoData.Width = width;
                 _videoData.Height = height;
-                fixed (byte* pArray = _videoData.Data)
+                fixed (byte* pArray = buffer)
                 {
                     // Mirroring applies only to the local attendee's own view.
                     if (GlobalMeetingInfo.MirrorState == 1 && Attendee.accountId == GlobalMeetingInfo.LocalAccountId)
