@@ -167,8 +167,10 @@ namespace lansaTor.VideoRender.WinformUC
         {
             int index = _controls.IndexOf(sender as Control);
             Log.Debug($"控件{(sender as Control)?.Name}句柄创建完成，值：{(sender as Control)?.Handle}");
-            // OR-ing the bit is idempotent, so a second HandleCreated for the same control does
-            // not advance the count.
+            // A second HandleCreated for the same control returns here, so the count does not
+            // advance and the ready semaphore is released only once.
+            if ((_initFlags & ((uint) 1 << index)) != 0)
+                return;
             _initFlags |= (uint) 1 << index;
             // Example with 10 controls: all bits set gives 1023, and 1023 + 1 == 1 << 10.
             if (_initFlags + 1 == 1 << _controls.Count)
@@ -267,8 +269,8 @@ namespace lansaTor.VideoRender.WinformUC
                 Log.Debug($"本地视频流可用，用户{Attendee.ToJson()}，视频类型{streamType}");
                 InvokeIfRequired(new MethodInvoker(() =>
                 {
-                    // Only non-big local streams trigger the local view update here.
-                    if (streamType != XRTCVideoStreamType.XRTCVideoStreamTypeBig)
+                    // Only the big local stream triggers the local view update here.
+                    if (streamType == XRTCVideoStreamType.XRTCVideoStreamTypeBig)
                     {
                         UpdateLocalView(videoRenderPanel.Handle);
                         Controls.SetChildIndex(loadingVideoPanel, 3);
