@@ -537,6 +537,7 @@ namespace lansaTor.XrtcWrapper
         public static void SetLocalRenderMirror(bool mirror)
         {
             Log.Info($"setLocalRenderMirror: {mirror}");
+            _mLocalRenderParams.mirrorType = mirror ? XRTCVideoMirrorType.XRTCVideoMirrorType_Enable : XRTCVideoMirrorType.XRTCVideoMirrorType_Disable;
             setLocalRenderParams(ref _mLocalRenderParams);
         }
 
