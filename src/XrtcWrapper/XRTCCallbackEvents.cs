@@ -1886,16 +1886,20 @@ namespace lansaTor.XrtcWrapper
         {
             var width = (int)frame.width;
             var height = (int)frame.height;
-            // The struct is copied, but data is still a native pointer. Reading it later on the
-            // pool depends on native memory that this method does not keep alive.
+            // data is a native pointer that is valid only during this call, so handlers run here
+            // on the native thread and must copy it before returning.
             var videoFrame = frame;
-            InvokeAsync(() =>
+            try
             {
                 if (OnTestVideoFrame != null)
                 {
                     OnTestVideoFrame?.Invoke(streamType, videoFrame.data, width, height);
                 }
-            });
+            }
+            catch (Exception e)
+            {
+                Log.Error("视频回调发生未处理的异常", e);
+            }
         }
 
         private static void onRemoteVideoFrameCallback(string userid, XRTCVideoStreamType streamType,
@@ -1919,25 +1923,25 @@ namespace lansaTor.XrtcWrapper
         }
 
         /// <summary>
-        /// The struct is copied before queueing. speexEncData and audioFrame.data are read later on
-        /// the audio pool, after the native call has returned.
+        /// The struct and the native buffers are copied before queueing, so the audio pool only
+        /// reads managed copies after the native call has returned.
         /// </summary>
         private static void onLocalAudioFrameCallback(ref XRTCAudioFrame frame, IntPtr speexEncData, int encDataLength)
         {
             var audioFrame = frame;
+            var encData = encDataLength > 0 ? speexEncData.IntPtrToByteArray(encDataLength) : null;
+            var pcmData = encDataLength > 0 ? null : audioFrame.data.IntPtrToByteArray((int)audioFrame.length);
             InvokeAudioSync(() =>
             {
                 if (OnLocalAudioFrameCallback != null)
                 {
                     if (encDataLength > 0)
                     {
-                        var data = speexEncData.IntPtrToByteArray(encDataLength);
-                        OnLocalAudioFrameCallback(data, true);
+                        OnLocalAudioFrameCallback(encData, true);
                     }
                     else
                     {
-                        var data = audioFrame.data.IntPtrToByteArray((int)audioFrame.length);
-                        OnLocalAudioFrameCallback(data, false);
+                        OnLocalAudioFrameCallback(pcmData, false);
                     }
                 }
             });
