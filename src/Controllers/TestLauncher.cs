@@ -134,7 +134,7 @@ namespace lansaTor.Controllers
 
             // 创会
             ApiResponse createMeetgingResponse = createMeetingRes.ToEntity<ApiResponse>();
-            if (createMeetgingResponse.retcode == "000000")
+            if (createMeetgingResponse?.retcode == "000000")
             {
                 // The server returns a bare node host; the socket URL is built as wss with the
                 // version in the query string.
@@ -194,7 +194,7 @@ namespace lansaTor.Controllers
             else
             {
                 //提示错误信息 
-                string errorMsg = createMeetgingResponse.desc;
+                string errorMsg = createMeetgingResponse?.desc;
                 Log.Error("Failed to JoinMeeting，errorMsg:" + errorMsg);
                 MessageBox.Show(errorMsg ?? "", "提示", MessageBoxButton.OK, MessageBoxImage.Warning);
                 return false;
@@ -273,7 +273,7 @@ namespace lansaTor.Controllers
 
             //加会
             ApiResponse joinRresponse = joinRes.ToEntity<ApiResponse>();
-            if (joinRresponse.retcode == "000000")
+            if (joinRresponse?.retcode == "000000")
             {
                 // 封装RtcUrlParam
                 rtcUrlParam.url = $"wss://{(string)joinRresponse.biz["meeting_node_url"]}?X-BIZ-VER=1.9.0004";
@@ -318,7 +318,7 @@ namespace lansaTor.Controllers
             else
             {
                 //提示错误信息 
-                string errorMsg = joinRresponse.desc;
+                string errorMsg = joinRresponse?.desc;
                 Log.Error("Failed to JoinMeeting，errorMsg:" + errorMsg);
                 MessageBox.Show(errorMsg ?? "", "提示", MessageBoxButton.OK, MessageBoxImage.Warning);
                 return false;
