@@ -394,17 +394,17 @@ namespace lansaTor.Controlbar
                     var result = HttpHelper.HttpGet(httpUrl, null, headers);
                     Log.Info("GetAccountInfo result:" + result);
 
-                    ApiResponse<string> getTokenResponse = result.ToEntity<ApiResponse<string>>();
+                    ApiResponse<string> configResponse = result.ToEntity<ApiResponse<string>>();
                     // Visibility changes only on retcode "000000". Then biz "0" hides the button
                     // and any other value shows it. A failed or unparsable reply leaves it as it
                     // was.
-                    if (getTokenResponse != null)
+                    if (configResponse != null)
                     {
-                        if (getTokenResponse.retcode == "000000")
+                        if (configResponse.retcode == "000000")
                         {
                             this.Dispatcher.Invoke(() =>
                             {
-                                this.Feedback.Visibility = getTokenResponse.biz == "0" ? Visibility.Collapsed : Visibility.Visible;
+                                this.Feedback.Visibility = configResponse.biz == "0" ? Visibility.Collapsed : Visibility.Visible;
                             });
                         }
                     }
@@ -780,8 +780,8 @@ namespace lansaTor.Controlbar
                     if (_lastUnmuteTime > 0)
                     {
                         var span = now - _lastUnmuteTime;
-                        var frameCount = _count * 40;
-                        if (Math.Abs(span - frameCount) >= 5000)
+                        var audioDurationMs = _count * 40;
+                        if (Math.Abs(span - audioDurationMs) >= 5000)
                         {
                             // The error event fires only on the change from no error to error, so
                             // a stall that lasts several windows raises it once.
@@ -791,7 +791,7 @@ namespace lansaTor.Controlbar
                                 InternalEvents.TriggerRtcCloseByAudio(true);
                             }
 
-                            Log.Error($"6s检测一次，时间：{span}，中间发送了：{_count}次音频，音频时长：{frameCount}");
+                            Log.Error($"6s检测一次，时间：{span}，中间发送了：{_count}次音频，音频时长：{audioDurationMs}");
                         }
                         else
                         {
@@ -800,7 +800,7 @@ namespace lansaTor.Controlbar
                                 InternalEvents.TriggerRtcCloseByAudio(false);
                                 showAudioError = false;
                             }
-                            Log.Debug($"6s检测一次，时间：{span}，中间发送了：{_count}次音频，音频时长：{frameCount}");
+                            Log.Debug($"6s检测一次，时间：{span}，中间发送了：{_count}次音频，音频时长：{audioDurationMs}");
                         }
                     }
                     // reset is false so showAudioError survives into the next window, which keeps

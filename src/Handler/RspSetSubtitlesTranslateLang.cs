@@ -115,11 +115,11 @@ namespace lansaTor.Handler
                     string key = (string)data.lang;
                     CaptionLanguageSupport target = null;
                     // 字幕语言参数有效性验证
-                    foreach (CaptionLanguageSupport save in GlobalMeetingInfo.CaptionSysConfig.translateLang)
+                    foreach (CaptionLanguageSupport support in GlobalMeetingInfo.CaptionSysConfig.translateLang)
                     {
-                        if (save.key.Equals(key))
+                        if (support.key.Equals(key))
                         {
-                            target = save;
+                            target = support;
                             break;
                         }
                     }

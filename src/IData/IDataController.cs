@@ -223,7 +223,7 @@ namespace lansaTor.IData
 
                     // The encrypted text, not the JSON, is the request body, and its length sets
                     // the size parameter.
-                    string resetData = AesUtil.AesEncrypt(msg);
+                    string encryptedData = AesUtil.AesEncrypt(msg);
 
                     // 发送HTTP请求 
                     using (var httpClient = new HttpClient())
@@ -247,8 +247,8 @@ namespace lansaTor.IData
 
                         // size is the encrypted length in whole KB by integer division: 3000
                         // characters give 2, and anything under 1024 gives 0.
-                        var logUrl = "https://logcollector.example/log" + "?&product=" + _product + "&appid=" + header.appid + "&platform=" + header.platform + "&source=daas" + "&pv=1.2" + "&size=" + (resetData.Length / 1024);
-                        HttpContent content = new StringContent(resetData);
+                        var logUrl = "https://logcollector.example/log" + "?&product=" + _product + "&appid=" + header.appid + "&platform=" + header.platform + "&source=daas" + "&pv=1.2" + "&size=" + (encryptedData.Length / 1024);
+                        HttpContent content = new StringContent(encryptedData);
                         // A non-success status does not throw. It only reaches the warning below,
                         // and there is no retry.
                         var execute = await httpClient.PostAsync(logUrl, content);

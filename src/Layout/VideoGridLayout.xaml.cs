@@ -202,7 +202,7 @@ namespace lansaTor.Layout
 
         private void InitLayouts(int max)
         {
-            // Grids are added in rising capacity (1, 2, 4, 6, 9, 12, 16), and GetCurrentPageIndex
+            // Grids are added in rising capacity (1, 2, 4, 6, 9, 12, 16), and GetLayoutIndex
             // indexes into this order, so adding or reordering entries shifts every mapping.
             _layouts.Add(new GridLayout(1, 1));
             _layouts.Add(new GridLayout(2, 1));
@@ -238,17 +238,17 @@ namespace lansaTor.Layout
             }
         }
 
-        private static int GetCurrentPageIndex(int account)
+        private static int GetLayoutIndex(int itemCount)
         {
             // Maps the tile count on a page to an index into _layouts, choosing the smallest grid
             // that holds it. For example, 10 tiles give index 5, which is the 4x3 grid. It relies
             // on the order set in InitLayouts.
-            if (account <= 16 && account > 12) return 6;
-            if (account <= 12 && account > 9) return 5;
-            if (account <= 9 && account > 6) return 4;
-            if (account <= 6 && account > 4) return 3;
-            if (account <= 4 && account > 2) return 2;
-            if (account == 2) return 1;
+            if (itemCount <= 16 && itemCount > 12) return 6;
+            if (itemCount <= 12 && itemCount > 9) return 5;
+            if (itemCount <= 9 && itemCount > 6) return 4;
+            if (itemCount <= 6 && itemCount > 4) return 3;
+            if (itemCount <= 4 && itemCount > 2) return 2;
+            if (itemCount == 2) return 1;
             return 0;
         }
         private void MainPanel_OnSizeChanged(object sender, SizeChangedEventArgs e)
@@ -472,7 +472,7 @@ namespace lansaTor.Layout
             pageIndex = (pageIndex < ItemPerPage.Count - 1) ? pageIndex : ItemPerPage.Count - 1;
             // The current page's layout depends on how many tiles that page holds, not on the
             // total.
-            _maxLayout = _layouts[GetCurrentPageIndex(ItemPerPage[pageIndex])];
+            _maxLayout = _layouts[GetLayoutIndex(ItemPerPage[pageIndex])];
 
         }
 
@@ -548,7 +548,7 @@ namespace lansaTor.Layout
                 pageIndex--;
                 // The layout is picked again because the page being shown may hold a different
                 // number of tiles.
-                _maxLayout = _layouts[GetCurrentPageIndex(ItemPerPage[pageIndex])];
+                _maxLayout = _layouts[GetLayoutIndex(ItemPerPage[pageIndex])];
                 RenderAttendees();
             }
         }
@@ -560,7 +560,7 @@ namespace lansaTor.Layout
             lock (Attendees)
             {
                 pageIndex++;
-                _maxLayout = _layouts[GetCurrentPageIndex(ItemPerPage[pageIndex])];
+                _maxLayout = _layouts[GetLayoutIndex(ItemPerPage[pageIndex])];
                 RenderAttendees();
             }
 

@@ -158,9 +158,9 @@ public class VideoRenderItemHolder
         {
             if (attendees[i] == null)
             {
-                var local = Get(VideoRenderWPF.VideoType.ShareScreen,"", autoResolution);
-                local.Render(GlobalMeetingInfo.Meeting.GetAttendeeByAccountId(GlobalMeetingInfo.Meeting.sharingAid));
-                result.Add(local);
+                var shareItem = Get(VideoRenderWPF.VideoType.ShareScreen,"", autoResolution);
+                shareItem.Render(GlobalMeetingInfo.Meeting.GetAttendeeByAccountId(GlobalMeetingInfo.Meeting.sharingAid));
+                result.Add(shareItem);
             }
             else
             {
@@ -179,9 +179,9 @@ public class VideoRenderItemHolder
     {
         if (attendees == null)
         {
-            var local = Get(VideoRenderWPF.VideoType.ShareScreen,"",autoResolution);
-            local.Render(GlobalMeetingInfo.Meeting.GetAttendeeByAccountId(GlobalMeetingInfo.Meeting.sharingAid));
-            return local;
+            var shareItem = Get(VideoRenderWPF.VideoType.ShareScreen,"",autoResolution);
+            shareItem.Render(GlobalMeetingInfo.Meeting.GetAttendeeByAccountId(GlobalMeetingInfo.Meeting.sharingAid));
+            return shareItem;
         }
         else
         {

@@ -566,15 +566,15 @@ namespace lansaTor.Layout
                         var attendee = attendees[attendees.Count - 1];
                         if (attendee != null)
                         {
-                            var needAdd = false;
+                            var alreadyShown = false;
                             if (AttendeesStackPanel.Children.OfType<VideoRenderItem>()
                                 .Any(item => item.Attendee.accountId == attendee.accountId))
                             {
                                 Log.Debug("RequiredRefresh  要添加的人在小窗口上");
-                                needAdd = true;
+                                alreadyShown = true;
                             }
 
-                            if (!needAdd)
+                            if (!alreadyShown)
                             {
                                 AddAttendee(attendee.accountId);
                             }
@@ -678,13 +678,13 @@ namespace lansaTor.Layout
 
             // Entries on this page: a full page unless fewer remain. With 17 entries, 8 per page
             // and pageIndex 2, this gives 17 - 16 = 1.
-            var leta = attendees.Count - (pageIndex * _attendeeListMaxSize) >= _attendeeListMaxSize
+            var pageItemCount = attendees.Count - (pageIndex * _attendeeListMaxSize) >= _attendeeListMaxSize
                 ? _attendeeListMaxSize
                 : attendees.Count - pageIndex * _attendeeListMaxSize; //本页结束下标
 
             // An empty list is returned as it is, because GetRange on an empty list is not needed
             // and the page math would add nothing.
-            return attendees.Count == 0 ? attendees : attendees.GetRange(pageIndex * _attendeeListMaxSize, leta);
+            return attendees.Count == 0 ? attendees : attendees.GetRange(pageIndex * _attendeeListMaxSize, pageItemCount);
         }
 
         /// <summary>

@@ -43,7 +43,7 @@ namespace lansaTor.SettingModule
                     Console.WriteLine("CPU主频： " + obj["CurrentClockSpeed"].ToString());
                     Application.Current.Dispatcher.Invoke(() =>
                     {
-                        Meeting_Title.Content = "CPU主频： " + obj["CurrentClockSpeed"].ToString();
+                        CpuFrequencyLabel.Content = "CPU主频： " + obj["CurrentClockSpeed"].ToString();
                     });
                 }
             }

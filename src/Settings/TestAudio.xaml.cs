@@ -151,12 +151,12 @@ namespace lansaTor.Settings
 
         private void GetMicList()
         {
-            var speakerId = RegistryHelper.ReadValue("device\\", "default_mic", "");
+            var micId = RegistryHelper.ReadValue("device\\", "default_mic", "");
             _micList.Clear();
             var micListInfo = XRTCApi.GetDeviceList(XRTCDeviceType.XMediaDeviceTypeMic);
             // Row 0 is always the "follow system" entry, with an empty DeviceId. It is current
             // when no device is stored in the registry.
-            _micList.Add(new HardwareInfo { Name = "与系统保持一致", DeviceId = "", CurrentDevice = speakerId == "" ? 1u : 0 ,IsError = Visibility.Hidden});
+            _micList.Add(new HardwareInfo { Name = "与系统保持一致", DeviceId = "", CurrentDevice = micId == "" ? 1u : 0 ,IsError = Visibility.Hidden});
             for (int i = 0; i < micListInfo.Count; i++)
             {
                 var info = micListInfo[i];

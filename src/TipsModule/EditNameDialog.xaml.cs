@@ -21,7 +21,7 @@ namespace lansaTor.TipsModule
             // Starts in the active style. OnEditNameTextChanged switches to the grey style when
             // the box becomes empty.
             SureBorder.Style = (Style) Resources["BorderStyle1"];
-            EndMeetingText.Foreground = Brushes.White;
+            SureText.Foreground = Brushes.White;
         }
 
         public void SetData(string name, string accountId)
@@ -78,12 +78,12 @@ namespace lansaTor.TipsModule
             if (string.IsNullOrEmpty(EditName.Text))
             {
                 SureBorder.Style = (Style) Resources["BorderStyle2"]!;
-                EndMeetingText.Foreground = Brushes.Black;
+                SureText.Foreground = Brushes.Black;
             }
             else
             {
                 SureBorder.Style = (Style) Resources["BorderStyle1"]!;
-                EndMeetingText.Foreground = Brushes.White;
+                SureText.Foreground = Brushes.White;
             }
         }
 

@@ -16,9 +16,9 @@ namespace lansaTor.TipsModule
         public static event EventHandler<EndMeetingArgs>  EndMeetingOperation;
         
        
-        private static void EndOrLeaveMeeting(int tab)
+        private static void EndOrLeaveMeeting(int state)
         {
-            EndMeetingOperation?.Invoke(null, new EndMeetingArgs(tab));
+            EndMeetingOperation?.Invoke(null, new EndMeetingArgs(state));
         }
 
         public EndMeetingDialog()

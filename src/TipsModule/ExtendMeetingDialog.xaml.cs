@@ -63,13 +63,13 @@ namespace lansaTor.TipsModule
         /// </summary>
         private void SetWindowLocation()
         {
-            var btmw = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
-            if (btmw != null)
+            var mainWindow = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
+            if (mainWindow != null)
             {
                 // Centres the dialog over the main window. For example, with main Left 100, width
                 // 1200 and dialog width 400: x = 100 + 600 - 200 = 500.
-                var x = btmw.Left + btmw.ActualWidth / 2 - ActualWidth / 2;
-                var y = btmw.Top + btmw.ActualHeight / 2 - ActualHeight / 2;
+                var x = mainWindow.Left + mainWindow.ActualWidth / 2 - ActualWidth / 2;
+                var y = mainWindow.Top + mainWindow.ActualHeight / 2 - ActualHeight / 2;
                 Left = x;
                 Top = y;
             }

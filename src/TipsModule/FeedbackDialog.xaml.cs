@@ -138,14 +138,14 @@ namespace lansaTor.TipsModule
                     };
                     var response = HttpHelper.HttpGet(hosturl, customHeaders: customHeaders); //发送请求, 获取返回的信息response
                     _log.Info($"GetAccountInfo result:{response}");
-                    var getTokenResponse = JsonConvert.DeserializeObject<ApiResponse<Object>>(response); //将返回的Json转换为对象,方便读取其中的数据.
+                    var configResponse = JsonConvert.DeserializeObject<ApiResponse<Object>>(response); //将返回的Json转换为对象,方便读取其中的数据.
 
                     // "000000" is the success code, and biz then holds the group list as JSON.
-                    if (getTokenResponse.retcode == "000000")
+                    if (configResponse.retcode == "000000")
                     {
                         Dispatcher.Invoke(() =>
                         {
-                            var groupList = JsonConvert.DeserializeObject<List<GroupInfo>>(getTokenResponse.biz.ToString());
+                            var groupList = JsonConvert.DeserializeObject<List<GroupInfo>>(configResponse.biz.ToString());
                             // At most three groups are shown; the rest are dropped.
                             if (groupList.Count > 3)
                             {
@@ -167,7 +167,7 @@ namespace lansaTor.TipsModule
                     }
                     else
                     {
-                        var errorMsg = getTokenResponse.desc; //错误信息
+                        var errorMsg = configResponse.desc; //错误信息
                         _log.Error($"Failed to getSysConfig，errorMsg:{errorMsg}");
                         MessageBox.Show(errorMsg ?? "", "提示", MessageBoxButton.OK, MessageBoxImage.Information);
                     }
@@ -223,15 +223,15 @@ namespace lansaTor.TipsModule
                     };
                     var response = HttpHelper.HttpGet(hosturl, customHeaders: customHeaders); //发送请求, 获取返回的信息response
                     _log.Info($"GetAccountInfo result:{response}");
-                    var getTokenResponse = response.ToEntity<ApiResponse<string>>();
+                    var configResponse = response.ToEntity<ApiResponse<string>>();
 
                     // Errors and other return codes are only logged, and BottomTips stays unset.
-                    if (getTokenResponse != null && getTokenResponse.retcode == "000000")
+                    if (configResponse != null && configResponse.retcode == "000000")
                     {
                         // Set from the worker thread. WPF binding accepts PropertyChanged raised
                         // off the UI thread for a plain property, so no Dispatcher call is needed
                         // here, unlike for Images.
-                        BottomTips = getTokenResponse.biz;
+                        BottomTips = configResponse.biz;
                     }
                 }
                 catch (Exception ex)

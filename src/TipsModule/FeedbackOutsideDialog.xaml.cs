@@ -73,13 +73,13 @@ namespace lansaTor.TipsModule
                     };
                     var response = HttpHelper.HttpGet(hosturl, customHeaders: customHeaders); //发送请求, 获取返回的信息response
                     _log.Info($"GetAccountInfo result:{response}");
-                    var getTokenResponse = response.ToEntity<ApiResponse<string>>();
+                    var configResponse = response.ToEntity<ApiResponse<string>>();
 
-                    if (getTokenResponse != null && getTokenResponse.retcode == "000000")
+                    if (configResponse != null && configResponse.retcode == "000000")
                     {
                         // Raised from the worker thread. The binding updates the TextBlock without
                         // a Dispatcher call.
-                        BottomTips = getTokenResponse.biz;
+                        BottomTips = configResponse.biz;
                     }
                 }
                 catch (Exception ex)

@@ -51,11 +51,11 @@ namespace lansaTor.TipsModule
         /// </summary>
         private void SetWindowLocation()
         {
-            var btmw = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
-            if (btmw != null)
+            var mainWindow = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
+            if (mainWindow != null)
             {
-                var x = btmw.Left + btmw.ActualWidth / 2 - ActualWidth / 2;
-                var y = btmw.Top + btmw.ActualHeight / 2 - ActualHeight / 2;
+                var x = mainWindow.Left + mainWindow.ActualWidth / 2 - ActualWidth / 2;
+                var y = mainWindow.Top + mainWindow.ActualHeight / 2 - ActualHeight / 2;
                 Left = x;
                 Top = y;
             }

@@ -122,11 +122,11 @@ namespace lansaTor.TipsModule
         /// </summary>
         private void checkAndNotifyRemindFlag()
         {
-            var isAlwaysRemindChecked = NeverRemind_checkbox.IsChecked ?? false;
-            var alwaysRemind = bool.Parse(ConfigFileUtil.GetValueByKey("IsSwitchTransNeverRemind") ?? "false");
-            if (isAlwaysRemindChecked != alwaysRemind)
+            var isNeverRemindChecked = NeverRemind_checkbox.IsChecked ?? false;
+            var neverRemind = bool.Parse(ConfigFileUtil.GetValueByKey("IsSwitchTransNeverRemind") ?? "false");
+            if (isNeverRemindChecked != neverRemind)
             {
-                ConfigFileUtil.WriteConfigFile(new Dictionary<string, string> { { "IsSwitchTransNeverRemind", isAlwaysRemindChecked.ToString() } });
+                ConfigFileUtil.WriteConfigFile(new Dictionary<string, string> { { "IsSwitchTransNeverRemind", isNeverRemindChecked.ToString() } });
             }
         }
 

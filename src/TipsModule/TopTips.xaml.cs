@@ -19,7 +19,7 @@ public partial class TopTips : IDisposable
     /// </summary>
     public string showMessage;
 
-    private Timer? _initDeviceTimer;
+    private Timer? _loadingSpinTimer;
     public TopTips()
     {
         InitializeComponent();
@@ -55,11 +55,11 @@ public partial class TopTips : IDisposable
 
                     // Ticks every 11 ms, each adding 5 degrees: about 455 degrees a second,
                     // roughly one turn per 0.8 s.
-                    _initDeviceTimer = new Timer();
-                    _initDeviceTimer.Interval = 11;
-                    _initDeviceTimer.AutoReset = true;
-                    _initDeviceTimer.Elapsed += InitDeviceTimer_Elapsed;
-                    _initDeviceTimer.Start();
+                    _loadingSpinTimer = new Timer();
+                    _loadingSpinTimer.Interval = 11;
+                    _loadingSpinTimer.AutoReset = true;
+                    _loadingSpinTimer.Elapsed += LoadingSpinTimer_Elapsed;
+                    _loadingSpinTimer.Start();
                     break;
                 }
 
@@ -82,7 +82,7 @@ public partial class TopTips : IDisposable
         TopTipsTextBlock.Text = message;
     }
 
-    private void InitDeviceTimer_Elapsed(object? sender, ElapsedEventArgs e)
+    private void LoadingSpinTimer_Elapsed(object? sender, ElapsedEventArgs e)
     {
         // Elapsed fires off the UI thread, so the angle change is posted to the dispatcher.
         Application.Current.Dispatcher.InvokeAsync(() =>
@@ -110,11 +110,11 @@ public partial class TopTips : IDisposable
     /// </summary>
     private void Dispose(bool update)
     {
-        if (_initDeviceTimer != null)
+        if (_loadingSpinTimer != null)
         {
-            _initDeviceTimer.Elapsed -= InitDeviceTimer_Elapsed;
-            _initDeviceTimer.Stop();
-            _initDeviceTimer = null;
+            _loadingSpinTimer.Elapsed -= LoadingSpinTimer_Elapsed;
+            _loadingSpinTimer.Stop();
+            _loadingSpinTimer = null;
         }
     }
 }

@@ -174,16 +174,16 @@ public partial class VideoRenderItem
             return false;
         }
 
-        bool chatRange = true;
+        bool showMenu = true;
         if (Attendee.role.IsAttendee())
         {
             if (GlobalMeetingInfo.Meeting.ChatRange == 2 ||
                 GlobalMeetingInfo.Meeting.ChatRange == 3)
             {
-                chatRange = false;
+                showMenu = false;
             }
         }
-        return chatRange;
+        return showMenu;
     }
 
     private void InternalEventsOnUserRoleChanged(Attendee obj)
