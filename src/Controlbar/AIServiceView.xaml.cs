@@ -240,8 +240,7 @@ namespace lansaTor.Controlbar
         internal void Init(int from)
         {
             _fromType = from;
-            string _localAccountId = GlobalMeetingInfo.LocalAccountId;
-            bool isHost = RoleEnumHelper.IsHost(GlobalMeetingInfo.Meeting.GetAttendeeByAccountId(_localAccountId).role);
+            bool isHost = RoleEnumHelper.IsHost(GlobalMeetingInfo.Meeting.GetAttendeeByAccountId(GlobalMeetingInfo.LocalAccountId).role);
             if (isHost)
             {
                 TranServiceStack.Visibility = System.Windows.Visibility.Visible;
@@ -305,8 +304,7 @@ namespace lansaTor.Controlbar
                 // Turning transcription off only opens the confirmation tip and does not send a
                 // command. The box is ticked again so it keeps showing "on" until the server's
                 // change notice updates it.
-                lansaTor.TipsModule.SwtichTransOffTips x = lansaTor.TipsModule.SwtichTransOffTips.GetInstance();
-                x.Show();
+                SwtichTransOffTips.GetInstance().Show();
 
                 _aiServiceMenu.IsOpen = false;
                 TranServiceCheckBox.IsChecked = true;

@@ -1302,8 +1302,7 @@ namespace lansaTor.Controlbar
 
         private void AudioPopClosed(object? sender, EventArgs e)
         {
-            var now = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
-            _lastAudioPopCloseTime = now;
+            _lastAudioPopCloseTime = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
         }
         private void SpeakerPopItem_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
@@ -1390,8 +1389,7 @@ namespace lansaTor.Controlbar
 
         private void CameraPopClosed(object? sender, EventArgs e)
         {
-            var now = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
-            _lastCameraPopCloseTime = now;
+            _lastCameraPopCloseTime = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
         }
 
         private void CameraPopItem_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
@@ -1922,8 +1920,7 @@ namespace lansaTor.Controlbar
 
         private void CaptionSettingPopupClosed(object? sender, EventArgs e)
         {
-            var now = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
-            _lastCaptionPopCloseTime = now;
+            _lastCaptionPopCloseTime = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
         }
 
         private long _lastCaptionPopCloseTime;//上一次弹框关闭时间戳，用于解决频繁弹开关闭问题

@@ -577,10 +577,9 @@ namespace lansaTor.Controlbar
 
         private void Window_SizeChanged(object sender, SizeChangedEventArgs e)
         {
-            double width = e.NewSize.Width;
             // SizeToContent changes the width whenever content changes, so the bar is re-centred
             // on the primary screen. For example, width 800 on a 1920-wide screen gives Left 560.
-            this.Left = Convert.ToDouble(System.Windows.SystemParameters.PrimaryScreenWidth) / 2 - width / 2;
+            this.Left = System.Windows.SystemParameters.PrimaryScreenWidth / 2 - e.NewSize.Width / 2;
         }
 
         private void OnAttendeeListChanged(int attendeesCount)
@@ -1292,7 +1291,7 @@ namespace lansaTor.Controlbar
         private void MosueLeaveEndMeeting(object sender, MouseEventArgs e)
         {
             // This restores the XAML defaults: transparent fill, a 1 px red border and red text.
-            EndMeetingBorder.Background = (SolidColorBrush)MouseLeaveBackground;
+            EndMeetingBorder.Background = MouseLeaveBackground;
             EndMeetingBorder.BorderBrush = MouseLeaveBrush;
             EndMeetingBorder.BorderThickness = new Thickness(1.0);
             EndMeetingText.Foreground = MouseLeaveTextBrush;

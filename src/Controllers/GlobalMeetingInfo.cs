@@ -305,8 +305,7 @@ namespace lansaTor.Controllers
                     {
                         return new List<ChatMessage>();
                     }
-                    var maxRowId = ChatMessages.Max(c => c.rowid);
-                    endRowId = maxRowId;
+                    endRowId = ChatMessages.Max(c => c.rowid);
                 }
 
                 return ChatMessages

@@ -207,9 +207,6 @@ namespace lansaTor.Controllers
         /// </summary>
         public void JoinMeeting(int pmi, string password)
         {
-
-            int mId = pmi;
-
             string getAccountInfoUrl = $"{ServerUrl}/L1_mtp/app/getAccountInfo";
             Dictionary<string, string> headerMap = new Dictionary<string, string>()
             {
@@ -237,7 +234,7 @@ namespace lansaTor.Controllers
             }
 
             //加会
-            DoJoinMeeting(mId, password);
+            DoJoinMeeting(pmi, password);
         }
 
 

@@ -150,11 +150,9 @@ namespace lansaTor.Controllers
         private static string[] GetFilesInDirectory(string directoryPath)
         {
             // Searches subfolders too, oldest write time first.
-            var files = Directory.GetFiles(directoryPath, "*", SearchOption.AllDirectories)
+            return Directory.GetFiles(directoryPath, "*", SearchOption.AllDirectories)
                 .OrderBy(file => File.GetLastWriteTime(file)) // 按修改时间排序
                 .ToArray();
-
-            return files;
         }
 
         /// <summary>

@@ -58,7 +58,7 @@ namespace lansaTor.Handler
                 command = "OVER",
                 data = new
                 {
-                    reason = ((string)type == "create") ? 1 : 2,
+                    reason = (type == "create") ? 1 : 2,
                     error_info = byReason.Description
                 }
             }, ignoreError: false);

@@ -46,7 +46,7 @@ namespace lansaTor.Handler
             dynamic data = args.data;
             // Throws if data is not a JObject; fields the server names differently are copied by
             // hand below.
-            Attendee attendee = ((JToken)(JObject)data).ToObject<Attendee>();
+            Attendee attendee = ((JObject)data).ToObject<Attendee>();
             string accountId = data["aid"];
             attendee!.accountId = accountId;
             attendee.app = data["isApp"];

@@ -1027,7 +1027,7 @@ namespace lansaTor.Members
                 {
                     // The two-way binding has already copied the click into the MenuItem, so
                     // IsChecked holds the new state.
-                    if ((bool)LockMeeting.IsChecked == true)
+                    if (LockMeeting.IsChecked == true)
                     {
                         LockMeetingDialog dialog = new LockMeetingDialog();
                         dialog.Owner = MainWindow.Instance();
@@ -1045,7 +1045,7 @@ namespace lansaTor.Members
                 }
                 else if (checkbox.Content.ToString() == "开启等候室")
                 {
-                    if ((bool)WaitMeeting.IsChecked == true)
+                    if (WaitMeeting.IsChecked == true)
                     {
                         CommandController.SendCommand(new CommandArgs() { command = "START_WAITING_ROOM" });
                     }

@@ -281,8 +281,7 @@ namespace lansaTor.PinTab
                 }
                 else
                 {
-                    var mainWindowWidth = width - pinTabWidth;
-                    MainWindow.Instance().Width = mainWindowWidth;
+                    MainWindow.Instance().Width = width - pinTabWidth;
                 }
 
                 MainWindow.Instance().UpdateLayout();

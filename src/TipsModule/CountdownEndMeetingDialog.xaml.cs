@@ -122,8 +122,7 @@ namespace lansaTor.TipsModule
 
             if (mainWindow != null)
             {
-                double top = mainWindow.Top;
-                Top = top;
+                Top = mainWindow.Top;
             }
         }
 

@@ -271,8 +271,7 @@ namespace lansaTor.TipsModule
                 bitmapImage.CacheOption = BitmapCacheOption.OnLoad;
                 bitmapImage.EndInit();
                 // Copied into a WriteableBitmap so the result no longer depends on the stream.
-                var wire = new WriteableBitmap(bitmapImage);
-                return wire;
+                return new WriteableBitmap(bitmapImage);
             }
         }
     }

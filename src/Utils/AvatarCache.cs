@@ -121,18 +121,16 @@ namespace lansaTor.Utils
 
         private static System.Drawing.Bitmap ConvertRenderTargetBitmapToBitmap(RenderTargetBitmap renderTargetBitmap)
         {
-            var mBitmapSource = (BitmapSource)renderTargetBitmap;
             using (MemoryStream stream = new MemoryStream())
             {
                 BitmapEncoder encoder = new PngBitmapEncoder();
-                encoder.Frames.Add(BitmapFrame.Create(mBitmapSource));
+                encoder.Frames.Add(BitmapFrame.Create(renderTargetBitmap));
                 encoder.Save(stream);
                 // The PNG round-trip produces a GDI+ bitmap from the WPF one; it is copied so the
                 // result does not depend on the stream, which is disposed afterwards.
                 using (var decoded = new System.Drawing.Bitmap(stream))
                 {
-                    var bitmap = new System.Drawing.Bitmap(decoded);
-                    return bitmap;
+                    return new System.Drawing.Bitmap(decoded);
                 }
             }
         }

@@ -247,12 +247,11 @@ public partial class VideoRenderItem
         if (!string.IsNullOrEmpty(name))
         {
             UserName.Text = name;
-            var firstName = name;
             // Names of one character are shown unchanged as initials. Longer names go through
             // GetSubStringName for the avatar text.
             if (name.Length >= 2)
             {
-                FirstName.Text = StringUtil.GetSubStringName(firstName);
+                FirstName.Text = StringUtil.GetSubStringName(name);
             }
             else
             {

@@ -282,8 +282,7 @@ namespace lansaTor.WindowContent
         /// <param name="eventArgs"></param>
         private void AskCameraSwitch(object sender, MessageEventArgs eventArgs)
         {
-            var messageEventArgs = eventArgs;
-            var askSwitchStatus = messageEventArgs.data["askSwitchStatus"];
+            var askSwitchStatus = eventArgs.data["askSwitchStatus"];
             // The host's request is read from the "askSwitchStatus" field; only the exact string
             // "on" opens the prompt, and any other value, including a missing or differently cased
             // one, is treated as an order to turn the camera off.
@@ -306,10 +305,9 @@ namespace lansaTor.WindowContent
         
         private void AskSoundSwitch(object sender, MessageEventArgs eventArgs)
         {
-            var messageEventArgs = eventArgs;
             // Same rule as the camera request: only "on" asks the user, anything else turns the
             // microphone off at once without asking.
-            var askSwitchStatus = messageEventArgs.data["askSwitchStatus"];
+            var askSwitchStatus = eventArgs.data["askSwitchStatus"];
             string status = askSwitchStatus;
             if ("on".Equals(status))
             {
@@ -575,8 +573,7 @@ namespace lansaTor.WindowContent
         public void LeaveMeetingRoom(EndMeetingArgs e)
         {
             ErrorCode failed = null;
-            var log = "InternalEvents_OnMainWindowClose========0000";
-            Log.Debug(log);
+            Log.Debug("InternalEvents_OnMainWindowClose========0000");
             // End_Mt sends reason "1" to end the meeting for everyone; any other state sends reason
             // "2" to leave only.
             if (e._state == (int)EndMeetingArgs.EndType.End_Mt)

@@ -1888,12 +1888,11 @@ namespace lansaTor.XrtcWrapper
             var height = (int)frame.height;
             // data is a native pointer that is valid only during this call, so handlers run here
             // on the native thread and must copy it before returning.
-            var videoFrame = frame;
             try
             {
                 if (OnTestVideoFrame != null)
                 {
-                    OnTestVideoFrame?.Invoke(streamType, videoFrame.data, width, height);
+                    OnTestVideoFrame?.Invoke(streamType, frame.data, width, height);
                 }
             }
             catch (Exception e)
