@@ -392,8 +392,7 @@ public partial class MainWindow : Window
             }
             else
             {
-                // 0 = 离开会议
-                EndMeetingDialog_EndMeetingOperation(null, new EndMeetingArgs(0));
+                EndMeetingDialog_EndMeetingOperation(null, new EndMeetingArgs((int)EndMeetingArgs.EndType.Leave_Mt));
             }
         });
     }

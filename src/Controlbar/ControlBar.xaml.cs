@@ -1699,7 +1699,7 @@ namespace lansaTor.Controlbar
                     {
                         CloseWaitingRoomDialog dialog = new CloseWaitingRoomDialog();
                         dialog.Owner = MainWindow.Instance();
-                        dialog.Init(0);
+                        dialog.Init(CloseWaitingRoomDialogType.CLOSE_NOT_REMOVE);
                         dialog.WindowStartupLocation = MainWindow.Instance().IsVisible ? WindowStartupLocation.CenterOwner : WindowStartupLocation.CenterScreen;
                         dialog.ShowDialog();
                     });

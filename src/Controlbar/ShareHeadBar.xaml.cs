@@ -1514,7 +1514,7 @@ namespace lansaTor.Controlbar
                         {
                             Owner = MainWindow.Instance()
                         };
-                        dialog.Init(0);
+                        dialog.Init(CloseWaitingRoomDialogType.CLOSE_NOT_REMOVE);
                         dialog.WindowStartupLocation = MainWindow.Instance().IsVisible
                             ? WindowStartupLocation.CenterOwner
                             : WindowStartupLocation.CenterScreen;

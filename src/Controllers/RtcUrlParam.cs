@@ -22,7 +22,7 @@ namespace lansaTor.Controllers
         public string token { get; internal set; }
         public string sid { get; internal set; }
         public string lang { get; internal set; } = "cn";
-        public int deviceType { get; internal set; } = 8  ;
+        public int deviceType { get; internal set; } = (int)Models.DeviceTypeEnum.PelnorioPCLoginUser;
         public string speex { get; internal set; } = "10";
         public string XClientAgent { get; internal set; }
         public string XClientLang { get; internal set; } = "zh-cn";
@@ -111,7 +111,7 @@ namespace lansaTor.Controllers
                 lang = rpcParam.lang,
                 name = rpcParam.name,
                 accountId = long.Parse(rpcParam.accountId),
-                deviceType = 8,
+                deviceType = (int)Models.DeviceTypeEnum.PelnorioPCLoginUser,
                 token = rpcParam.token,
                 sid = rpcParam.sessionId,
                 cameraForbid = rpcParam.cameraForbid,

@@ -478,7 +478,7 @@ namespace lansaTor.Layout
 
         private GridLayout SortByMaxCapacity(IEnumerable<VideoGridLayout.GridLayout> layouts, double width, double height)
         {
-            var tempLayouts = layouts.OrderByDescending(item => (item.x * (152.0 + _itemMargin.Left + _itemMargin.Right) < width && item.y * (84.0 + _itemMargin.Top + _itemMargin.Bottom) < height) ? item.x * item.y : 0);
+            var tempLayouts = layouts.OrderByDescending(item => (item.x * (RenderMinWidth + _itemMargin.Left + _itemMargin.Right) < width && item.y * (RenderMinHeight + _itemMargin.Top + _itemMargin.Bottom) < height) ? item.x * item.y : 0);
             List<GridLayout> sortedLayouts = new List<GridLayout>();
             int maxCapacity = 0;
             foreach (VideoGridLayout.GridLayout layout in tempLayouts)
@@ -495,7 +495,7 @@ namespace lansaTor.Layout
                     continue;
                 }
             }
-            return sortedLayouts.OrderBy(item => Math.Abs((item.x * (152.0 + _itemMargin.Left + _itemMargin.Right)) / (item.y * (84.0 + _itemMargin.Top + _itemMargin.Bottom)) - width / height)).ToList()[0];
+            return sortedLayouts.OrderBy(item => Math.Abs((item.x * (RenderMinWidth + _itemMargin.Left + _itemMargin.Right)) / (item.y * (RenderMinHeight + _itemMargin.Top + _itemMargin.Bottom)) - width / height)).ToList()[0];
         }
 
         private GridLayout SortByCurrentCapacity(IEnumerable<VideoGridLayout.GridLayout> layouts, double width, double height, int total)
@@ -503,7 +503,7 @@ namespace lansaTor.Layout
             // From the 5 layouts whose aspect is closest to the panel's, picks the smallest one
             // that holds total tiles of at least the minimum tile size within the panel. Layouts
             // that are too small or do not fit sort last.
-            List<VideoGridLayout.GridLayout> results = layouts.OrderBy(item => Math.Abs((item.x * (152.0 + _itemMargin.Left + _itemMargin.Right)) / (item.y * (84.0 + _itemMargin.Top + _itemMargin.Bottom)) - width / height)).Take(5).OrderBy(item => (item.x * item.y < total || item.x * (152.0 + _itemMargin.Left + _itemMargin.Right) >= width || item.y * (84.0 + _itemMargin.Top + _itemMargin.Bottom) >= height) ? int.MaxValue : item.x * item.y).ToList();
+            List<VideoGridLayout.GridLayout> results = layouts.OrderBy(item => Math.Abs((item.x * (RenderMinWidth + _itemMargin.Left + _itemMargin.Right)) / (item.y * (RenderMinHeight + _itemMargin.Top + _itemMargin.Bottom)) - width / height)).Take(5).OrderBy(item => (item.x * item.y < total || item.x * (RenderMinWidth + _itemMargin.Left + _itemMargin.Right) >= width || item.y * (RenderMinHeight + _itemMargin.Top + _itemMargin.Bottom) >= height) ? int.MaxValue : item.x * item.y).ToList();
             // Falls back to the current layout when none is returned.
             return results.Count == 0 ? _maxLayout : results[0];
         }

@@ -156,7 +156,7 @@ namespace lansaTor.SettingModule
                 _qualityList[1].CurrentDevice = 1;
                 defaultQuality = _qualityList[1];
             }
-            else if (currentQuality == 0)
+            else if (currentQuality == IEM_VideoEncQuality.VideoResolution_480P)
             {
                 _defaultQualityIndex = 2;
                 _qualityList[2].CurrentDevice = 1;

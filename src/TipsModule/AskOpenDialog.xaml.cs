@@ -22,8 +22,8 @@ public partial class AskOpenDialog
     {
         // 0 means microphone, and any other value means camera.
         this.type = type;
-        Title.Text = type == 0 ? "开启麦克风" : "开启摄像头";
-        Tips.Text = type == 0 ? "主持人请求开启您的麦克风" : "主持人请求开启您的摄像头";
+        Title.Text = type == (int)AskType.ASK_AUDIO ? "开启麦克风" : "开启摄像头";
+        Tips.Text = type == (int)AskType.ASK_AUDIO ? "主持人请求开启您的麦克风" : "主持人请求开启您的摄像头";
     }
 
     private void ClickCancel(object sender, MouseButtonEventArgs e)
@@ -34,7 +34,7 @@ public partial class AskOpenDialog
 
     private void ClickOpen(object sender, MouseButtonEventArgs e)
     {
-        if (type == 0)
+        if (type == (int)AskType.ASK_AUDIO)
         {
             // 设置成开启麦克风
             MainWindow.Instance().MeetingRoom?.ControlAudio(true, true);

@@ -40,7 +40,7 @@ namespace lansaTor.TipsModule
             // Types: 0 close room, 1 remove all, 2 remove one, 3 admit all. Any other value leaves
             // the XAML layout, and its buttons then only close the window.
             DialogType = type;
-            if (DialogType == 0)
+            if (DialogType == CloseWaitingRoomDialogType.CLOSE_NOT_REMOVE)
             {
                 Title.Text = "关闭等候室";
                 AccessDialogPanel.Visibility = Visibility.Collapsed;
@@ -48,7 +48,7 @@ namespace lansaTor.TipsModule
                 CloseWaitingRoomPanel.Visibility = Visibility.Visible;
                 ContentTipsText.Text = "是否允许当前等候室全部成员进入会议？";
             }
-            else if (DialogType == 1)
+            else if (DialogType == CloseWaitingRoomDialogType.REMOVE)
             {
                 ContentTipsText.Text = "确定移除当前等候室全部成员";
                 Title.Text = "全部移除";
@@ -70,7 +70,7 @@ namespace lansaTor.TipsModule
                 SureRemove.Visibility = Visibility.Visible;
                 AllowJoinAgainCbx.Visibility = Visibility.Visible;
             }
-            else if (DialogType == 3)
+            else if (DialogType == CloseWaitingRoomDialogType.REMOVE_AND_ENTER)
             {
                 Title.Text = "全部准入";
                 ContentTipsText.Text = "确定允许当前等候室全部成员进入会议？";
@@ -89,7 +89,7 @@ namespace lansaTor.TipsModule
 
         private void AllRemove_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            if (DialogType == 0)
+            if (DialogType == CloseWaitingRoomDialogType.CLOSE_NOT_REMOVE)
             {
                 // In the close-room layout, "remove all" closes the room with isAllAddmit 0, so
                 // nobody is admitted.
@@ -97,7 +97,7 @@ namespace lansaTor.TipsModule
             }
             else
             {
-                if (DialogType == 1)
+                if (DialogType == CloseWaitingRoomDialogType.REMOVE)
                 {
                     int allowJoin;
                     // The checkbox reads "forbid rejoining", so checked sends allowJoin 0 and
@@ -117,13 +117,13 @@ namespace lansaTor.TipsModule
             // This handler is wired to both the close-room panel and the access panel. Type 0
             // closes the room and admits everyone; type 3 admits everyone and leaves the room
             // open.
-            if (DialogType == 0)
+            if (DialogType == CloseWaitingRoomDialogType.CLOSE_NOT_REMOVE)
             {
                 CloseWaitingRoom(1);
             }
             else
             {
-                if (DialogType == 3)
+                if (DialogType == CloseWaitingRoomDialogType.REMOVE_AND_ENTER)
                 {
                     AllWatiingRoomEnterMeeting();
                 }
@@ -133,7 +133,7 @@ namespace lansaTor.TipsModule
 
         private void SureRemove_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            if (DialogType == 1)
+            if (DialogType == CloseWaitingRoomDialogType.REMOVE)
             {
                 var allowJoin = AllowJoinAgainCbx.IsChecked == true ? 0 : 1;
                 _log.Info("是否禁止成员再次入会" + allowJoin);

@@ -54,13 +54,13 @@ namespace lansaTor.TipsModule
         {
             // Role is re-read at click time. If host status has been lost, this sends leave (0)
             // instead of end (1).
-            EndOrLeaveMeeting(IsHost()?1:0);
+            EndOrLeaveMeeting(IsHost() ? (int)EndMeetingArgs.EndType.End_Mt : (int)EndMeetingArgs.EndType.Leave_Mt);
             Close();
         }
 
         private void ClickLeave(object sender, MouseButtonEventArgs e)
         {
-            EndOrLeaveMeeting(0); 
+            EndOrLeaveMeeting((int)EndMeetingArgs.EndType.Leave_Mt);
             Close();
         }
 

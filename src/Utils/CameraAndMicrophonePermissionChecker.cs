@@ -43,7 +43,7 @@ namespace lansaTor.Common.Utils
                     permissionResult |= DeviceErrorDialog.PERMISSON_TYPE.NoMicrophonePermisson;
                 }
                 //弹框
-                if (permissionResult <= 0) return; //权限全部通过
+                if (permissionResult <= DeviceErrorDialog.PERMISSON_TYPE.HasPermission) return; //权限全部通过
                 permissionDialog.WindowStartupLocation = MainWindow.Instance().IsVisible ? WindowStartupLocation.CenterOwner : WindowStartupLocation.CenterScreen;
                 permissionDialog.CustomShowDialog(permissionResult);
                 try
