@@ -140,9 +140,8 @@ public class LocalDatabase
             {
                 // This check decides between Update and Insert, because inserting an id that
                 // already exists fails.
-                object? read = Instance.GetCollection<Setting>("settings", BsonAutoId.ObjectId)
-                    .FindById(new BsonValue(Enum.GetName(key)));
                 var collection = Instance.GetCollection<Setting>("settings", BsonAutoId.ObjectId);
+                object? read = collection.FindById(new BsonValue(Enum.GetName(key)));
 
                 var setting = new Setting
                 {
