@@ -1922,26 +1922,19 @@ namespace lansaTor.XrtcWrapper
         }
 
         /// <summary>
-        /// The struct and the native buffers are copied before queueing, so the audio pool only
-        /// reads managed copies after the native call has returned.
+        /// The native buffer in use (Speex data, else the PCM frame) is copied before queueing, so
+        /// the audio pool only reads a managed copy after the native call has returned.
         /// </summary>
         private static void onLocalAudioFrameCallback(ref XRTCAudioFrame frame, IntPtr speexEncData, int encDataLength)
         {
-            var audioFrame = frame;
-            var encData = encDataLength > 0 ? speexEncData.IntPtrToByteArray(encDataLength) : null;
-            var pcmData = encDataLength > 0 ? null : audioFrame.data.IntPtrToByteArray((int)audioFrame.length);
+            var data = encDataLength > 0
+                ? speexEncData.IntPtrToByteArray(encDataLength)
+                : frame.data.IntPtrToByteArray((int)frame.length);
             InvokeAudioSync(() =>
             {
                 if (OnLocalAudioFrameCallback != null)
                 {
-                    if (encDataLength > 0)
-                    {
-                        OnLocalAudioFrameCallback(encData, true);
-                    }
-                    else
-                    {
-                        OnLocalAudioFrameCallback(pcmData, false);
-                    }
+                    OnLocalAudioFrameCallback(data, encDataLength > 0);
                 }
             });
         }
