@@ -656,6 +656,7 @@ namespace lansaTor.Models
                     else
                     {
                         //记录进SpecialAttendees
+                        SpecialAttendees.RemoveAll(item => item.accountId == accountId);
                         SpecialAttendees.Add(new Attendee()
                         {
                             accountId = accountId,
